@@ -81,14 +81,14 @@ namespace SettingUtility.Tests
 
         /// <summary>
         /// Puts the setcatenv stand-in where V6 looks for it: osds\code\bin. Here File.Exists takes
-        /// "code\bin" as one name while Mono's process start reads it as code/bin, so it goes in both.
+        /// "code\bin" as one name while Mono's process start reads every backslash as '/', so it goes in both.
         /// </summary>
         internal static void InstallSetCatEnv(string osdsDir)
         {
-            foreach (string bin in new[] { @"code\bin", "code/bin" })
+            foreach (string bin in new[] { Path.Combine(osdsDir, @"code\bin"), Path.Combine(osdsDir, @"code\bin").Replace('\\', '/') })
             {
-                Directory.CreateDirectory(Path.Combine(osdsDir, bin));
-                File.Copy(Path.Combine(TestEnvironment.OutputDirectory, "setcatenv.exe"), Path.Combine(osdsDir, bin, "setcatenv.exe"));
+                Directory.CreateDirectory(bin);
+                File.Copy(Path.Combine(TestEnvironment.OutputDirectory, "setcatenv.exe"), Path.Combine(bin, "setcatenv.exe"));
             }
         }
 

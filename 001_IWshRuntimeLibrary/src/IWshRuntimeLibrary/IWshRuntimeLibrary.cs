@@ -11,6 +11,7 @@ namespace IWshRuntimeLibrary
 	/// .lnk path.
 	/// </summary>
 	[ComImport]
+	[InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
 	[Guid("F935DC21-1CF0-11D0-ADB9-00C04FD58A0B")]
 	[TypeLibType(TypeLibTypeFlags.FNonExtensible | TypeLibTypeFlags.FDual | TypeLibTypeFlags.FDispatchable)]
 	public interface IWshShell
@@ -28,6 +29,7 @@ namespace IWshRuntimeLibrary
 	/// Shortcut object; property changes reach disk only when Save is called.
 	/// </summary>
 	[ComImport]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [TypeLibType(TypeLibTypeFlags.FNonExtensible | TypeLibTypeFlags.FDual | TypeLibTypeFlags.FDispatchable)]
     [Guid("F935DC23-1CF0-11D0-ADB9-00C04FD58A0B")]
     [DefaultMember("FullName")]
