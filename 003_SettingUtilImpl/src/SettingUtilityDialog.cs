@@ -72,7 +72,7 @@ namespace SettingUtilImpl
 			var installedVersions = isSuiteRelated ? null : PreferenceSU.InstalledVersions.Select(v => v.Version);
 
 			// 渡された言語情報を設定し、未指定時は設定済みの言語情報を設定
-			var language = givenLanguage ?? (new PreferenceLoader().Load(appName: appName, appVersion: useAppVersion).Language);
+			var language = givenLanguage ?? (new PreferenceLoader().Load(appName: appName, version: useAppVersion).Language);
 			// The culture is changed on the calling thread and is not restored afterwards; an
 			// empty language leaves it as it was.
 			if (!string.IsNullOrEmpty(language))
@@ -80,7 +80,7 @@ namespace SettingUtilImpl
 				Thread.CurrentThread.CurrentUICulture = new CultureInfo(language);
 			}
 
-			var viewModel = new PreferenceViewModel(appName, useAppVersion, user: user, interact: UserInteraction, installedVersions: installedVersions, licenseOnly: licenseOnly);
+			var viewModel = new PreferenceViewModel(appName, useAppVersion, user: user, userInteraction: UserInteraction, versions: installedVersions, licenseOnly: licenseOnly);
 
 			// CADIDが渡されている場合
 			if (cadId != null)

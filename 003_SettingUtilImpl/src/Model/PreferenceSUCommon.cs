@@ -477,6 +477,15 @@ internal static class PreferenceSUCommon
     }
     #endregion
 
+    public enum EnvMode
+    {
+        Machine = 0,
+
+        Admin = 1,
+
+        User = 2,
+    }
+
     public enum UpdateMethod
     {
         Overwrite,

@@ -1,5 +1,5 @@
 using Elysium.ApplicationBase;
-using SettingUtilImpl.Model.Preference;
+using static SettingUtilImpl.Model.Preference;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;

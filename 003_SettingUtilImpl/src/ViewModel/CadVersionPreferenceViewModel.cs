@@ -3,7 +3,7 @@ using Elysium.ApplicationBase.ViewModel;
 using InstallerHelper;
 using SettingUtilImpl.Model;
 using SettingUtilImpl.Model.Asfalis;
-using SettingUtilImpl.Model.Preference;
+using static SettingUtilImpl.Model.Preference;
 using SettingUtilImpl.View;
 using System;
 using System.Collections.Generic;

@@ -205,7 +205,7 @@ namespace SettingUtilImpl.ViewModel
 
         private bool IsAdapterInstalled(string cadId)
         {
-            return Preference.AsfalisConfiguration.IsAdapterComponentInstalled(Preference.AsfalisModuleDirectory, cadId);
+            return Preference.AsfalisConfiguration.IsAdapterComponentInstalled(Preference.AsfalisModuleDirectory, cadId, null);
         }
 
         /// <summary>

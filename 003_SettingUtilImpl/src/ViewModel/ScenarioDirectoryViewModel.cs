@@ -1,6 +1,6 @@
 using Elysium.ApplicationBase;
 using Elysium.ApplicationBase.ViewModel;
-using SettingUtilImpl.Model.Preference;
+using static SettingUtilImpl.Model.Preference;
 using System.Windows;
 using Resources = Elysium.ApplicationBase.Properties.Resources;
 

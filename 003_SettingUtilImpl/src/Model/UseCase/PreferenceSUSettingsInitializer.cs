@@ -77,8 +77,9 @@ namespace SettingUtilImpl.Model.UseCase
             var order = new int[] { (int)PreferenceSUCommon.EnvMode.Machine, (int)PreferenceSUCommon.EnvMode.Admin, (int)PreferenceSUCommon.EnvMode.User };
             foreach (int user in order)
             {
-                // Machine level uses CheckFile; Admin and User apply the given update options.
-                PreferenceSUCommon.UpdateMethod eCommon = ((user == (int)PreferenceSUCommon.EnvMode.Machine) ? PreferenceSUCommon.UpdateMethod.CheckFile : PreferenceSUCommon.UpdateMethod.UseUpdateOptions);
+                // Machine level writes the given options; Admin and User clear the same fields so the
+                // machine values show through.
+                PreferenceSUCommon.UpdateMethod eCommon = ((user == (int)PreferenceSUCommon.EnvMode.Machine) ? PreferenceSUCommon.UpdateMethod.Overwrite : PreferenceSUCommon.UpdateMethod.Clear);
                 if (!LatestSettingsCopier.CopyLatestSettings(user, input.AppName, input.AppVersion, input.UpdateOptions, eCommon, out PreferenceSUData copiedData, out _) || copiedData == null)
                 {
                     // Only the machine level gets fresh settings when nothing could be copied;

@@ -79,11 +79,11 @@ namespace SettingUtilImpl.Model.UseCase
                 }
                 catch (System.ComponentModel.Win32Exception e)
                 {
-                    System.Windows.MessageBox.Show(e.Message);
+                    ShowMessage(e.Message);
                 }
                 catch (Exception e)
                 {
-                    System.Windows.MessageBox.Show(e.Message);
+                    ShowMessage(e.Message);
                 }
                 return false;
             }
@@ -97,6 +97,11 @@ namespace SettingUtilImpl.Model.UseCase
                 }
                 return false;
             }
+        }
+
+        private static void ShowMessage(string message)
+        {
+            System.Windows.MessageBox.Show(message);
         }
     }
 }

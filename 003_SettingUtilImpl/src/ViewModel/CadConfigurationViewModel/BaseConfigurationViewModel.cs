@@ -3,7 +3,7 @@ using Elysium.ApplicationBase;
 using Elysium.ApplicationBase.Properties;
 using Elysium.ApplicationBase.ViewModel;
 using SettingUtilImpl.Model;
-using SettingUtilImpl.Model.Preference;
+using static SettingUtilImpl.Model.Preference;
 
 namespace SettingUtilImpl.ViewModel.CadConfigurationViewModel
 {

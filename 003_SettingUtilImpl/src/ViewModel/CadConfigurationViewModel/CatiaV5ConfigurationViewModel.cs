@@ -3,7 +3,7 @@ using System.IO;
 using Elysium.ApplicationBase;
 using Elysium.ApplicationBase.ViewModel;
 using SettingUtilImpl.Model;
-using SettingUtilImpl.Model.Preference;
+using static SettingUtilImpl.Model.Preference;
 using SettingUtilImpl.Properties;
 
 namespace SettingUtilImpl.ViewModel.CadConfigurationViewModel

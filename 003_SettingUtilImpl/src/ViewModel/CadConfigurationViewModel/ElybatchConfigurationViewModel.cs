@@ -7,9 +7,10 @@ using System.Windows.Input;
 using Elysium.ApplicationBase;
 using Elysium.ApplicationBase.Properties;
 using Elysium.ApplicationBase.ViewModel;
+using SettingUtilImpl.Model;
 using SettingUtilImpl.Model.Asfalis;
 using SettingUtilImpl.Model.ExtensionMethod;
-using SettingUtilImpl.Model.Preference;
+using static SettingUtilImpl.Model.Preference;
 using static SettingUtilImpl.Model.Asfalis.AsfalisConfigSetting;
 
 namespace SettingUtilImpl.ViewModel.CadConfigurationViewModel

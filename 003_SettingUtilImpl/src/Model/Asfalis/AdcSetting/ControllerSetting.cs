@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using SettingUtilImpl.Model.Asfalis.AsfalisConfigSetting;
+using static SettingUtilImpl.Model.Asfalis.AsfalisConfigSetting;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Reflection;
