@@ -1,0 +1,41 @@
+using System;
+using System.IO;
+using SettingUtilImpl;
+using SettingUtilImpl.Model;
+using Xunit;
+
+namespace SettingUtility.Tests
+{
+    public class SettingsTests : IDisposable
+    {
+        private readonly string _oldDirectory = Directory.GetCurrentDirectory();
+
+        public SettingsTests()
+        {
+            // All-user settings land relative to the working directory here (no CommonDocuments).
+            Directory.SetCurrentDirectory(TestEnvironment.NewDirectory("work"));
+            Environment.SetEnvironmentVariable("ELY_E3DS_SETTING_UTILITY_DIR", TestEnvironment.NewDirectory("su"));
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", TestEnvironment.NewDirectory("local"));
+        }
+
+        public void Dispose()
+        {
+            Directory.SetCurrentDirectory(_oldDirectory);
+            Environment.SetEnvironmentVariable("ELY_E3DS_SETTING_UTILITY_DIR", null);
+        }
+
+        [Fact]
+        public void Settings_UserLayerOverridesAllUserLayer()
+        {
+            var manager = SUSettingsManager.GetInstance();
+            Assert.Equal(0, manager.WriteSettings("LicenseServer", "machine-server", 0, null, "EX9.1"));
+            Assert.Equal(0, manager.WriteSettings("LicenseServer", "user-server", 2, null, "EX9.1"));
+
+            Assert.Equal(0, manager.ReadSettings("LicenseServer", out string merged, -1, null, "EX9.1"));
+            Assert.Equal("user-server", merged);
+            Assert.Equal(0, manager.ReadSettings("LicenseServer", out string machine, 0, null, "EX9.1"));
+            Assert.Equal("machine-server", machine);
+            Assert.Contains("user-server", File.ReadAllText(PreferenceSU.GetSettingsDirectory(2, null, "EX9.1") + "\\preference.json"));
+        }
+    }
+}
