@@ -14,8 +14,8 @@ namespace SettingUtility.Tests
         public void Launcher_WithoutSettingUtil_Exits9999AndPrintsTheError()
         {
             string directory = TestEnvironment.NewDirectory();
-            var (exitCode, output) = TestEnvironment.Run(Path.Combine(TestEnvironment.OutputDirectory, "Elysium.SettingUtility.exe"),
-                "/AppName:x", ("ELY_E3DS_SETTING_UTILITY_DIR", directory));
+            var (exitCode, output) = TestEnvironment.Run("Elysium.SettingUtility.exe",
+                "/AppName:x", directory, ("ELY_E3DS_SETTING_UTILITY_DIR", directory));
 
             Assert.Equal(9999 & 0xFF, exitCode); // a Unix exit status keeps the low 8 bits
             Assert.Contains("Error in " + Path.Combine(directory, "SettingUtil.exe") + " \"/AppName:x\"", output);
