@@ -64,6 +64,9 @@ namespace SettingUtility.Tests
                 Assert.True(exitCode == 0, output);
                 Assert.Equal(new[] { @"TargetPath=/opt/suite/bin\AsfalisProc.exe", "Arguments=/Command:LaunchCad /CadId:117 /CadVersion:R2022" },
                     File.ReadAllLines(Path.Combine(_work, "Desktop", "Suite CATIA V5 V5-6R2022.lnk")));
+                // The shortcut is recorded for removal in the user's registry (Mono keeps HKCU under HOME).
+                Assert.Contains("Suite CATIA V5 V5-6R2022.lnk",
+                    File.ReadAllText(Path.Combine(_work, ".mono/registry/CurrentUser/software/elysium/suite/shortcutsdesktop/117/values.xml")));
                 Assert.Equal(1, Run("SettingUtil.exe", "/Command:Shortcut /CadId:114 /CadVersion:NX2206 /CreateShortcutInDesktop /AppVersion:EX9.1 /ReRunAsAdmin").ExitCode);
             }
             finally

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using SettingUtilImpl;
 using SettingUtilImpl.Model;
+using SettingUtilImpl.Model.UseCase;
 using Xunit;
 
 namespace SettingUtility.Tests
@@ -36,6 +37,20 @@ namespace SettingUtility.Tests
             Assert.Equal(0, manager.ReadSettings("LicenseServer", out string machine, 0, null, "EX9.1"));
             Assert.Equal("machine-server", machine);
             Assert.Contains("user-server", File.ReadAllText(PreferenceSU.GetSettingsDirectory(2, null, "EX9.1") + "\\preference.json"));
+        }
+
+        [Fact]
+        public void Initialize_WritesTheGivenOptionsAtMachineLevel()
+        {
+            Assert.True(PreferenceSU.Initialize(new InitializeArguments
+            {
+                AppVersion = "EX9.1",
+                UpdateOptions = new InitializeArguments.InitializeUpdateOptions { LicServer = "installer-server", LicPort = "7070" },
+            }));
+
+            Assert.Equal(0, SUSettingsManager.GetInstance().ReadSettings("LicenseServer", out string server, -1, null, "EX9.1"));
+            Assert.Equal("installer-server", server);
+            Assert.True(File.Exists(PreferenceSU.GetSettingsDirectory(0, null, "EX9.1") + "\\preference.json"));
         }
     }
 }
