@@ -19,12 +19,13 @@ namespace Elysium.ApplicationBase.ViewModel
 
         private void SelectFile(string currentPath, Action<string, int> setPath, bool multiselect)
         {
-            var dialog = new OpenFileDialog { Multiselect = multiselect, InitialDirectory = InitialDirectory };
-            if (!string.IsNullOrEmpty(currentPath))
+            bool hasPath = !string.IsNullOrEmpty(currentPath);
+            var dialog = new OpenFileDialog
             {
-                dialog.FileName = System.IO.Path.GetFileName(currentPath);
-                dialog.InitialDirectory = InitialDirectory ?? System.IO.Path.GetDirectoryName(currentPath);
-            }
+                Multiselect = multiselect,
+                FileName = hasPath ? System.IO.Path.GetFileName(currentPath) : "",
+                InitialDirectory = InitialDirectory ?? (hasPath ? System.IO.Path.GetDirectoryName(currentPath) : null),
+            };
             if (dialog.ShowDialog() == true)
             {
                 setPath(dialog.FileName, dialog.FilterIndex);
