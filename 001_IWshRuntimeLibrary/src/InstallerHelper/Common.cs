@@ -77,7 +77,8 @@ namespace InstallerHelper
         public static string CreateShortcutSpecName(string productName, string cadId, string cadVersionDisplayName)
         {
             string name = $"{productName} {CreateCadWithVersionDisplayName(cadId, cadVersionDisplayName)}";
-            return new string(name.Select(c => Path.GetInvalidFileNameChars().Contains(c) || c == '\\' ? '_' : c).ToArray());
+            var invalid = Path.GetInvalidFileNameChars();
+            return new string(name.Select(c => invalid.Contains(c) || c == '\\' ? '_' : c).ToArray());
         }
 
         public static string CreateShortcutInDesktop(string targetPath, string arguments, string specName, bool onlyCurrentUser)
