@@ -40,6 +40,13 @@ namespace SettingUtility.Tests
         }
 
         [Fact]
+        public void DialogTitle_NamesTheSettingsLevel()
+        {
+            Assert.Equal("3D-SUITE app Common system settings", PreferenceSU.GetPreferenceDialogTitle("app", true));
+            Assert.Equal("3D-SUITE app Common user settings", PreferenceSU.GetPreferenceDialogTitle("app", false));
+        }
+
+        [Fact]
         public void Initialize_WritesTheGivenOptionsAtMachineLevel()
         {
             Assert.True(PreferenceSU.Initialize(new InitializeArguments

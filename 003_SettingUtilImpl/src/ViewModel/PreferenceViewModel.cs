@@ -303,6 +303,7 @@ namespace SettingUtilImpl.ViewModel
             OnPropertyChanged("LicensePort");
             OnPropertyChanged("ComponentDirectory");
             OnPropertyChanged("CadPreferenceViewModelList");
+            OnPropertyChanged("OptimizerPreferenceViewModelList");
             OnPropertyChanged("ComponentTimeout");
             OnPropertyChanged("EnvironmentVariables");
             OnPropertyChanged("UseAsfalisFeature");
@@ -414,6 +415,7 @@ namespace SettingUtilImpl.ViewModel
                     InitializeCadPreferenceViewModelList();
                     OnPropertyChanged("ComponentDirectory");
                     OnPropertyChanged("CadPreferenceViewModelList");
+                    OnPropertyChanged("OptimizerPreferenceViewModelList");
                 }
             }
         }
