@@ -45,11 +45,12 @@ namespace SettingUtilImpl.IO
             return File.ReadAllText(path);
         }
 
-        /// <summary>Overwrites the destination; false when the source is missing or the copy fails.</summary>
+        /// <summary>Overwrites the destination and creates its folder; false when the source is missing or the copy fails.</summary>
         public bool Copy(string sourceFileName, string destinationFileName)
         {
             try
             {
+                Directory.CreateDirectory(Path.GetDirectoryName(destinationFileName));
                 File.Copy(sourceFileName, destinationFileName, true);
                 return true;
             }

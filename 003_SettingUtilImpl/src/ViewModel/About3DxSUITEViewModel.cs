@@ -63,11 +63,11 @@ namespace SettingUtilImpl.ViewModel
                 if (appName1 != appName2)
                 {
                     string settingUtilityValue = PreferenceSU.KeySettingUtility;
-                    if (appName1 == settingUtilityValue)
+                    if (string.Equals(appName1, settingUtilityValue, StringComparison.OrdinalIgnoreCase))
                     {
                         return -1;
                     }
-                    else if (appName2 == settingUtilityValue)
+                    else if (string.Equals(appName2, settingUtilityValue, StringComparison.OrdinalIgnoreCase))
                     {
                         return 1;
                     }

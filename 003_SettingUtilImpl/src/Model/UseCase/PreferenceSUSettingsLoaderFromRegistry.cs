@@ -44,7 +44,7 @@ namespace SettingUtilImpl.Model.UseCase
             string appComponentKey = "ASFALIS_Component-";
             // Only subkeys named with this prefix are counted; the rest of the name becomes the
             // version, e.g. "ASFALIS_Component-" followed by "2.1" gives appVersion "2.1".
-            if (keyName.StartsWith(appComponentKey))
+            if (keyName.StartsWith(appComponentKey, StringComparison.OrdinalIgnoreCase))
             {
                 appName = "WorkerNode";
                 appVersion = keyName.Substring(appComponentKey.Length);
@@ -110,7 +110,7 @@ namespace SettingUtilImpl.Model.UseCase
                 {
                     info.TryGetValue(KeyAppName, out string name);
                     // SettingUtility is skipped because the unnamed first entry already covers it.
-                    if (name == KeySettingUtility)
+                    if (string.Equals(name, KeySettingUtility, StringComparison.OrdinalIgnoreCase))
                     {
                         continue;
                     }
@@ -133,9 +133,9 @@ namespace SettingUtilImpl.Model.UseCase
         {
             switch (appName)
             {
-                case "SettingUtility":
+                case var name when string.Equals(name, "SettingUtility", StringComparison.OrdinalIgnoreCase):
                     return SpecialDirectory.SettingUtilDirectory;
-                case "Components":
+                case var name when string.Equals(name, "Components", StringComparison.OrdinalIgnoreCase):
                     return Path.Combine(location, appVersion, appName);
                 default:
                     return location;
