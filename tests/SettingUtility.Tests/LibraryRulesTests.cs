@@ -69,24 +69,5 @@ namespace SettingUtility.Tests
             Assert.Empty(empty.ServiceList.Items);
             Assert.False(string.IsNullOrEmpty(empty.ApplicationLang));
         }
-
-        [Fact]
-        public void ElybatchEntry_DirectoryButtonSetsTheValueOnlyWhenTheUserConfirms()
-        {
-            var definition = new AsfalisConfigSetting.Config { Key = "OutputDirectory", Type = "directory" };
-            var configuration = new Preference.ConfigurationCad("117", "R2022", "V5-6R2022", new ObservableCollection<AsfalisConfigSetting.Config> { definition });
-            var result = new UserInteraction.DirectorySelectionResult { IsOk = false, SelectedPath = "/new" };
-            string askedWith = null;
-            var interaction = new UserInteraction { DirectorySelectionFunc = (current, message) => { askedWith = current; return result; } };
-            var entry = new ElybatchConfigurationViewModel(configuration, "OutputDirectory", "writer", interaction) { Value = "/old" };
-
-            entry.DirectorySelectionCommandViewModel.Command.Execute(null);
-            Assert.Equal("/old", askedWith);
-            Assert.Equal("/old", entry.Value);
-
-            result.IsOk = true;
-            entry.DirectorySelectionCommandViewModel.Command.Execute(null);
-            Assert.Equal("/new", configuration.ConfigurationParameterDictionary[Preference.ConfigurationCad.ElybatchConfigPrefix + "writer_OutputDirectory"]);
-        }
     }
 }

@@ -271,6 +271,7 @@ namespace SettingUtilImpl.Model
 			// The CAD lists are rebuilt from the installed components first, because
 			// InitializeCadConfigurationListList only patches entries that already exist.
 			CreateCadConfigurationListList();
+			ApplyCadConfigurationDefaults();
 			InitializeCadConfigurationListList(preference);
 			WorkingDirectory = preference.WorkingDirectory;
 			ComponentTimeout = preference.ComponentTimeout.GetValueOrDefault();
@@ -650,34 +651,7 @@ namespace SettingUtilImpl.Model
 		{
 			ApplicationConfiguration = ApplicationConfiguration.Deserialize(AsfalisConfiguration, applicationConfigurationJsonPath);
 
-			CadConfigurationListList.ForEach(list =>
-			{
-				if (list.ConfigurationList.Any())
-				{
-					// Starting from the last entry means a list with no configured version still
-					// gets a primary version.
-					list.PrimaryCadVersion = list.ConfigurationList.Last().CadVersion;
-					foreach (var item in list.ConfigurationList)
-					{
-						if (item.IsConfigured)
-						{
-							list.PrimaryCadVersion = item.CadVersion;
-						}
-						ApplyApplicationConfiguration(item.CadId, item);
-					}
-				}
-
-				if ((list.CadId == "104") || (list.CadId == "109") || (list.CadId == "179") || (list.CadId == "195") || (list.CadId == "114" || list.CadId == "117"))
-				{
-					list.IsOnMemoryMode = true;
-				}
-				else
-				{
-					list.IsOnMemoryMode = false;
-				}
-
-				list.IsWriterOnMemoryMode = false;
-			});
+			ApplyCadConfigurationDefaults();
 			this.SavePreviousTranslationOption = true;
 
 			// Only an all-user request reads a single level; any other user value reads the merged
@@ -720,6 +694,41 @@ namespace SettingUtilImpl.Model
 				LengthUnit = preference.LengthUnit;
 				Language = preference.Language;
 			}
+		}
+
+		/// <summary>
+		/// The product defaults of every CAD list, which the stored values then override.
+		/// </summary>
+		private void ApplyCadConfigurationDefaults()
+		{
+			CadConfigurationListList.ForEach(list =>
+			{
+				if (list.ConfigurationList.Any())
+				{
+					// Starting from the last entry means a list with no configured version still
+					// gets a primary version.
+					list.PrimaryCadVersion = list.ConfigurationList.Last().CadVersion;
+					foreach (var item in list.ConfigurationList)
+					{
+						if (item.IsConfigured)
+						{
+							list.PrimaryCadVersion = item.CadVersion;
+						}
+						ApplyApplicationConfiguration(item.CadId, item);
+					}
+				}
+
+				if ((list.CadId == "104") || (list.CadId == "109") || (list.CadId == "179") || (list.CadId == "195") || (list.CadId == "114" || list.CadId == "117"))
+				{
+					list.IsOnMemoryMode = true;
+				}
+				else
+				{
+					list.IsOnMemoryMode = false;
+				}
+
+				list.IsWriterOnMemoryMode = false;
+			});
 		}
 
 		/// <summary>
