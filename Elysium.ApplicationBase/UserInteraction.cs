@@ -21,10 +21,7 @@ namespace Elysium.ApplicationBase
 
         public bool Confirm(string text, string caption, Window owner)
         {
-            var result = owner == null
-                ? MessageBox.Show(text, caption, MessageBoxButton.YesNo, MessageBoxImage.Question)
-                : MessageBox.Show(owner, text, caption, MessageBoxButton.YesNo, MessageBoxImage.Question);
-            return result == MessageBoxResult.Yes;
+            return MessageBox.Show(text, caption, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes;
         }
     }
 }

@@ -21,7 +21,7 @@ namespace SettingUtil
             foreach (var arg in args)
             {
                 int colon = arg.IndexOf(':');
-                options[colon < 0 ? arg : arg.Substring(0, colon)] = colon < 0 ? "" : arg.Substring(colon + 1).Trim('"');
+                options[colon < 0 ? arg : arg.Substring(0, colon)] = colon < 0 ? "" : arg.Substring(colon + 1);
             }
             string Option(string name) => options.TryGetValue(name, out var value) ? value : null;
 

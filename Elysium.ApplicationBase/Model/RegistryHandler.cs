@@ -20,11 +20,10 @@ namespace Elysium.ApplicationBase.Model
             return Registry.CurrentUser.OpenSubKey($@"{_productKey}\{subKey}", writable);
         }
 
-        /// <summary>null when the key does not exist; view null is the process's own registry view.</summary>
+        /// <summary>null when the key does not exist.</summary>
         public RegistryKey OpenLocalMachineSubKey(string subKey, bool writable, RegistryView? view)
         {
-            var root = view == null ? Registry.LocalMachine : RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, view.Value);
-            return root.OpenSubKey($@"{_productKey}\{subKey}", writable);
+            return Registry.LocalMachine.OpenSubKey($@"{_productKey}\{subKey}", writable);
         }
 
         /// <summary>Creates the product's sub key when missing.</summary>

@@ -27,16 +27,6 @@ namespace Elysium.ApplicationBase.Properties {
             }
         }
         
-        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        public static global::System.Globalization.CultureInfo Culture {
-            get {
-                return resourceCulture;
-            }
-            set {
-                resourceCulture = value;
-            }
-        }
-        
         /// <summary>
         ///   (Cancel)
         /// </summary>

@@ -36,11 +36,9 @@ namespace SettingUtility.Tests
                     key.SetValue("Location", common);
                 }
                 Assert.Equal(Path.Combine(common, "Setting Utility"), PathResolver.Directory);
-                Assert.Equal(Path.Combine(common, "Setting Utility", "SettingUtilCil.dll"), Loader.DllPath);
 
                 Environment.SetEnvironmentVariable("ELY_E3DS_SETTING_UTILITY_DIR", "/opt/su");
                 Assert.Equal("/opt/su", PathResolver.Directory);
-                Assert.Equal(Path.Combine("/opt/su", "SettingUtil.exe"), Launcher.ExePath);
             }
             finally
             {

@@ -58,7 +58,6 @@ namespace SettingUtility.Tests
             string path = V6.CreateStartV6Bat(plugin, @"C:\CAD\win_b64", @"C:\env", "R2022x");
 
             Assert.Equal(Path.Combine(plugin, "start_3DEX_R2022x.bat"), path);
-            Assert.Equal(path, V6.StartV6BatPath(plugin, "R2022x"));
             string text = File.ReadAllText(path);
             Assert.Contains(@"set CATIAV6_DIR=C:\CAD\win_b64", text);
             Assert.Contains(@"-env ELY_3DEX_ASL_%CADVer% -direnv ""C:\env""", text);

@@ -78,7 +78,7 @@ namespace InstallerHelper
         {
             string name = $"{productName} {CreateCadWithVersionDisplayName(cadId, cadVersionDisplayName)}";
             var invalid = Path.GetInvalidFileNameChars();
-            return new string(name.Select(c => invalid.Contains(c) || c == '\\' ? '_' : c).ToArray());
+            return new string(name.Select(c => invalid.Contains(c) ? '_' : c).ToArray());
         }
 
         public static string CreateShortcutInDesktop(string targetPath, string arguments, string specName, bool onlyCurrentUser)

@@ -67,16 +67,7 @@ namespace SettingUtilImpl.IO
 
             public IRegistryKey OpenSubKey(string name) => Open(_key, name);
 
-            public void Close()
-            {
-                try
-                {
-                    _key.Close();
-                }
-                catch (Exception)
-                {
-                }
-            }
+            public void Close() => _key.Close();
         }
     }
 }
