@@ -117,7 +117,7 @@ namespace SettingUtility.Tests
             preference.EnvironmentVariables = "A=1";
             Assert.True(preference.NeedToBeSaving());
             Assert.True(preference.Save());
-            Assert.Contains("user-server", File.ReadAllText(PreferenceSU.GetSettingsDirectory(2, null, _version) + "\\preference.json"));
+            Assert.Contains("user-server", File.ReadAllText(SettingsTests.PreferenceFile(2, null, _version)));
             Assert.Contains("set A=1", File.ReadAllText(Path.Combine(PreferenceSU.GetSettingsDirectory(2, null, _version), "user_environment.bat")));
 
             var allUsers = Load(0);
@@ -125,7 +125,7 @@ namespace SettingUtility.Tests
             allUsers.EnvironmentVariables = "B=2";
             Assert.True(allUsers.Save(true));
             Assert.False(allUsers.NeedToBeSaving(true));
-            Assert.Contains("machine-server", File.ReadAllText(PreferenceSU.GetSettingsDirectory(0, null, _version) + "\\preference.json"));
+            Assert.Contains("machine-server", File.ReadAllText(SettingsTests.PreferenceFile(0, null, _version)));
             Assert.Contains("set B=2", File.ReadAllText(Path.Combine(PreferenceSU.GetSettingsDirectory(0, null, _version), "user_environment.bat")));
         }
 

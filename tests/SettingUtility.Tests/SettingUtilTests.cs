@@ -1,6 +1,5 @@
 using System.IO;
 using Microsoft.Win32;
-using SettingUtilImpl.Model;
 using Xunit;
 
 namespace SettingUtility.Tests
@@ -39,7 +38,7 @@ namespace SettingUtility.Tests
         {
             WriteAllUserSettings("{\"FormatVersion\":2,\"LicenseServer\":\"srv1\"}");
 
-            string written = Path.Combine(_work, PreferenceSU.GetSettingsDirectory(0, null, "EX9.1") + "\\preference.json");
+            string written = Path.Combine(_work, SettingsTests.PreferenceFile(0, null, "EX9.1"));
             Assert.Contains("srv1", File.ReadAllText(written));
         }
 

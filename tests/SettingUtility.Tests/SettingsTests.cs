@@ -39,7 +39,7 @@ namespace SettingUtility.Tests
             Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Elysium\ASFALIS_Component", false);
         }
 
-        private static string PreferenceFile(int user, string appName, string version) =>
+        internal static string PreferenceFile(int user, string appName, string version) =>
             PreferenceSU.GetSettingsDirectory(user, appName, version) + "\\preference.json";
 
         private static void WriteFile(string path, string text)
