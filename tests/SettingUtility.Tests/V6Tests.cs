@@ -1,5 +1,7 @@
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using InstallerHelper;
 using Microsoft.Win32;
 using Xunit;
@@ -105,6 +107,16 @@ namespace SettingUtility.Tests
             Assert.True(V6.CreateOrMergeEnvTextForV6(osds + "\\", osds, envDir + "\\", "ELY_3DEX_ASL_R2022x", baseEnv));
             Assert.Equal(new[] { "CATInstallPath=" + osds, "CATDefaultEnvironment=1" },
                 File.ReadAllLines(Path.Combine(envDir, "ELY_3DEX_ASL_R2022x.txt")));
+
+            // A tool that writes more than a pipe holds to both streams still ends the call.
+            foreach (string tool in Directory.GetFiles(osds, "setcatenv.exe", SearchOption.AllDirectories))
+            {
+                File.WriteAllText(tool, "#!/bin/sh\nhead -c 200000 /dev/zero | tr '\\0' e >&2\nhead -c 200000 /dev/zero | tr '\\0' o\n");
+                Process.Start("chmod", "+x '" + tool + "'").WaitForExit();
+            }
+            var run = Task.Run(() => V6.CreateOrMergeEnvTextForV6(osds, osds, envDir, "ELY_3DEX_ASL_R2022x", baseEnv));
+            Assert.True(run.Wait(8000));
+            Assert.True(run.Result);
         }
     }
 }

@@ -65,15 +65,23 @@ namespace InstallerHelper
 
             try
             {
-                Process pro = System.Diagnostics.Process.Start(info);
-                // The wait result is not checked, so a process still running after 10 seconds is
-                // treated as success.
-                pro.WaitForExit(10000);  // 時間制限10秒
-                // Both streams are read only after the wait, so large output can fill a pipe and
-                // hold the process until the timeout.
-                Console.WriteLine(pro.StandardOutput.ReadToEnd());
-                Console.WriteLine(pro.StandardError.ReadToEnd());
-                return true;
+                using (Process pro = System.Diagnostics.Process.Start(info))
+                {
+                    // Both streams are read while the tool runs, so its output never fills a pipe
+                    // and holds it.
+                    pro.OutputDataReceived += (sender, e) => { if (e.Data != null) Console.WriteLine(e.Data); };
+                    pro.ErrorDataReceived += (sender, e) => { if (e.Data != null) Console.WriteLine(e.Data); };
+                    pro.BeginOutputReadLine();
+                    pro.BeginErrorReadLine();
+                    // A tool still running after 10 seconds, or ending with an error code, has not
+                    // written the file.
+                    if (!pro.WaitForExit(10000))  // 時間制限10秒
+                    {
+                        return false;
+                    }
+                    pro.WaitForExit();
+                    return pro.ExitCode == 0;
+                }
             }
             catch (Exception e)
             {
