@@ -82,7 +82,7 @@ namespace SettingUtilImpl
                     }
                     finally
                     {
-                        if (_versions == null)
+                        if (_versions == null || _versions.Length == 0)
                         {
                             _versions = new[] { "EX9.0" };
                         }

@@ -552,8 +552,7 @@ namespace SettingUtilImpl
                 PropertyInfo paramInfo = cadConfig.GetType().GetProperty(key);
                 if (paramInfo != null)
                 {
-                    // A property of a type not listed here falls through and still reports true
-                    // without being set.
+                    // A property of a type not listed here is not set and reports false.
                     if (paramInfo.PropertyType.Name == typeof(string).Name)
                     {
                         paramInfo.SetValue(cadConfig, value, null);
@@ -575,6 +574,10 @@ namespace SettingUtilImpl
                             && Nullable.GetUnderlyingType(paramInfo.PropertyType).Name == typeof(bool).Name))
                     {
                         paramInfo.SetValue(cadConfig, bool.Parse(value), null);
+                    }
+                    else
+                    {
+                        return false;
                     }
                     return true;
                 }
@@ -827,9 +830,8 @@ namespace SettingUtilImpl
                     // Dictionary entries are listed separately below.
                     if (prop.Name == "CadId" || prop.Name == "ElVersion" || prop.Name == "ParameterDictionary")
                         continue;
-                    // Null strings are skipped. A null value of any other reference type would
-                    // make ToString throw, and this method has no catch.
-                    if (prop.PropertyType.Name == typeof(string).Name && prop.GetValue(config, null) == null)
+                    // Unset values, null strings and empty nullables alike, are skipped.
+                    if (prop.GetValue(config, null) == null)
                         continue;
 
                     cadIdList.Add(config.CadId);

@@ -82,10 +82,10 @@ namespace SettingUtilImpl
 			if (PreferenceSU.WriteSettings(_user, _appName, _appVersion, _prefData, out timestamp))
 			{
 				_time = timestamp;
+				return true;
 			}
 
-			// The result is true even when the write did not succeed.
-			return true;
+			return false;
 		}
 
 		/// <summary>

@@ -131,8 +131,7 @@ namespace SettingUtilImpl
 			if (GetSettings(iUser, appName, appVersion).GetPrefData().WriteSettings(key, value))
 			{
 				// The change goes to disk at once, or is only queued when a batch is open.
-				WriteSettings(iUser, appName, appVersion);
-				return 0;
+				return WriteSettings(iUser, appName, appVersion) ? 0 : 1;
 			}
 			return 1;
 		}
@@ -202,8 +201,7 @@ namespace SettingUtilImpl
 			if (iUser < 0) return 1;
 			if (GetSettings(iUser, appName, appVersion).GetPrefData().WriteIntegerSettings(key, value))
 			{
-				WriteSettings(iUser, appName, appVersion);
-				return 0;
+				return WriteSettings(iUser, appName, appVersion) ? 0 : 1;
 			}
 			return 1;
 		}
@@ -213,8 +211,7 @@ namespace SettingUtilImpl
 			if (iUser < 0) return 1;
 			if (GetSettings(iUser, appName, appVersion).GetPrefData().WriteBoolSettings(key, value))
 			{
-				WriteSettings(iUser, appName, appVersion);
-				return 0;
+				return WriteSettings(iUser, appName, appVersion) ? 0 : 1;
 			}
 			return 1;
 		}
@@ -224,8 +221,7 @@ namespace SettingUtilImpl
 			if (iUser < 0) return 1;
 			if (GetSettings(iUser, appName, appVersion).GetPrefData().WriteDoubleSettings(key, value))
 			{
-				WriteSettings(iUser, appName, appVersion);
-				return 0;
+				return WriteSettings(iUser, appName, appVersion) ? 0 : 1;
 			}
 			return 1;
 		}
@@ -287,8 +283,7 @@ namespace SettingUtilImpl
 			if (iUser < 0) return 1;
 			if (GetSettings(iUser, appName, appVersion).GetPrefData().WriteCadSettings(cadId, cadVersion, key, value))
 			{
-				WriteSettings(iUser, appName, appVersion);
-				return 0;
+				return WriteSettings(iUser, appName, appVersion) ? 0 : 1;
 			}
 			return 1;
 		}
@@ -318,8 +313,7 @@ namespace SettingUtilImpl
 			if (iUser < 0) return 1;
 			if (GetSettings(iUser, appName, appVersion).GetPrefData().WriteCadIntegerSettings(cadId, cadVersion, key, value))
 			{
-				WriteSettings(iUser, appName, appVersion);
-				return 0;
+				return WriteSettings(iUser, appName, appVersion) ? 0 : 1;
 			}
 			return 1;
 		}
@@ -329,8 +323,7 @@ namespace SettingUtilImpl
 			if (iUser < 0) return 1;
 			if (GetSettings(iUser, appName, appVersion).GetPrefData().WriteCadBoolSettings(cadId, cadVersion, key, value))
 			{
-				WriteSettings(iUser, appName, appVersion);
-				return 0;
+				return WriteSettings(iUser, appName, appVersion) ? 0 : 1;
 			}
 			return 1;
 		}
@@ -340,8 +333,7 @@ namespace SettingUtilImpl
 			if (iUser < 0) return 1;
 			if (GetSettings(iUser, appName, appVersion).GetPrefData().WriteCadDoubleSettings(cadId, cadVersion, key, value))
 			{
-				WriteSettings(iUser, appName, appVersion);
-				return 0;
+				return WriteSettings(iUser, appName, appVersion) ? 0 : 1;
 			}
 			return 1;
 		}
@@ -538,8 +530,7 @@ namespace SettingUtilImpl
 			if (iUser < 0) return 1;
 			if (GetSettings(iUser, appName, appVersion).GetPrefData().WriteDirectoryPath(key, settingsDir))
 			{
-				WriteSettings(iUser, appName, appVersion);
-				return 0;
+				return WriteSettings(iUser, appName, appVersion) ? 0 : 1;
 			}
 			return 1;
 		}
@@ -562,8 +553,7 @@ namespace SettingUtilImpl
 			if (iUser < 0) return 1;
 			if (GetSettings(iUser, appName, appVersion).GetPrefData().WriteScenarioDirectory(scenarioList))
 			{
-				WriteSettings(iUser, appName, appVersion);
-				return 0;
+				return WriteSettings(iUser, appName, appVersion) ? 0 : 1;
 			}
 			return 1;
 		}
@@ -591,8 +581,7 @@ namespace SettingUtilImpl
 			if (iUser < 0) return 1;
 			if (GetSettings(iUser, appName, appVersion).GetPrefData().WriteTranslationSettings(cadId, key, value))
 			{
-				WriteSettings(iUser, appName, appVersion);
-				return 0;
+				return WriteSettings(iUser, appName, appVersion) ? 0 : 1;
 			}
 			return 1;
 		}
@@ -641,8 +630,7 @@ namespace SettingUtilImpl
 			if (iUser < 0) return 1;
 			if (GetSettings(iUser, appName, appVersion).GetPrefData().WriteTranslationIntegerSettings(cadId, key, value))
 			{
-				WriteSettings(iUser, appName, appVersion);
-				return 0;
+				return WriteSettings(iUser, appName, appVersion) ? 0 : 1;
 			}
 			return 1;
 		}
@@ -652,8 +640,7 @@ namespace SettingUtilImpl
 			if (iUser < 0) return 1;
 			if (GetSettings(iUser, appName, appVersion).GetPrefData().WriteTranslationBoolSettings(cadId, key, value))
 			{
-				WriteSettings(iUser, appName, appVersion);
-				return 0;
+				return WriteSettings(iUser, appName, appVersion) ? 0 : 1;
 			}
 			return 1;
 		}
@@ -663,8 +650,7 @@ namespace SettingUtilImpl
 			if (iUser < 0) return 1;
 			if (GetSettings(iUser, appName, appVersion).GetPrefData().WriteTranslationDoubleSettings(cadId, key, value))
 			{
-				WriteSettings(iUser, appName, appVersion);
-				return 0;
+				return WriteSettings(iUser, appName, appVersion) ? 0 : 1;
 			}
 			return 1;
 		}
@@ -720,7 +706,10 @@ namespace SettingUtilImpl
 			return priorityList;
 		}
 
-		internal void WriteSettings(int user, string appName, string appVersion)
+		/// <summary>
+		/// False when the layer's file could not be written; a queued write counts as done.
+		/// </summary>
+		internal bool WriteSettings(int user, string appName, string appVersion)
 		{
 			if (isLocked)
 			{
@@ -731,10 +720,11 @@ namespace SettingUtilImpl
 				{
 					modifiedSettings.Add(Tuple.Create(user, appName, appVersion));
 				}
+				return true;
 			}
 			else
 			{
-				GetSettings(user, appName, appVersion).WriteSettings();
+				return GetSettings(user, appName, appVersion).WriteSettings();
 			}
 		}
 
@@ -751,14 +741,14 @@ namespace SettingUtilImpl
 		/// </summary>
 		public void Unlock()
 		{
-			// The flag is cleared before the flush, so the GetSettings calls below reload from
-			// disk, replacing any unsaved in-memory changes.
-			isLocked = false;
+			// The flag is cleared after the flush, so the GetSettings calls below do not reload
+			// from disk over the unsaved in-memory changes.
 			foreach (var setting in modifiedSettings)
 			{
 				GetSettings(setting).WriteSettings();
 			}
 			modifiedSettings.Clear();
+			isLocked = false;
 		}
 
 		/// <summary>

@@ -34,10 +34,13 @@ namespace SettingUtility.Tests
             Directory.SetCurrentDirectory(_root);
             Environment.SetEnvironmentVariable("ELY_E3DS_SETTING_UTILITY_DIR", Path.Combine(_root, "su"));
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", TestEnvironment.NewDirectory("local"));
-            // The shipped definitions, with a QIF entry, are the definitions of this test's version.
+            // The shipped definitions, with a QIF entry and two services whose component path is empty, are the
+            // definitions of this test's version.
             string definitions = File.ReadAllText(Path.Combine(TestEnvironment.OutputDirectory, "..", "config", "EX9.1", "AsfalisConfigSetting.xml"))
                 .Replace("  </CadInfoList>", "    <CadInfo id=\"Qif\" cadId=\"161\"><Label lang=\"en\">QIF</Label><CadVersionList><CadVersion id=\"Q3\" label=\"QIF 3\" /></CadVersionList></CadInfo>\n  </CadInfoList>")
-                .Replace("  </ServiceList>", "    <Service id=\"QifWriter\" cadId=\"161\" isWriter=\"1\"><ConditionList><Condition cadVersion=\"Q3\" componentPath=\"QifWriter\" /></ConditionList></Service>\n  </ServiceList>");
+                .Replace("  </ServiceList>", "    <Service id=\"QifWriter\" cadId=\"161\" isWriter=\"1\"><ConditionList><Condition cadVersion=\"Q3\" componentPath=\"QifWriter\" /></ConditionList></Service>\n"
+                    + "    <Service id=\"EmptyWriter\" cadId=\"999\" isWriter=\"1\"><ConditionList><Condition cadVersion=\"E1\" componentPath=\"\" /></ConditionList></Service>\n"
+                    + "    <Service id=\"EmptyOptimizer\" cadId=\"\"><ConditionList><Condition componentPath=\"\" /></ConditionList><ConfigList><Config key=\"Out\" type=\"directory\" /></ConfigList></Service>\n  </ServiceList>");
             Directory.CreateDirectory(Path.Combine(_root, "config", _version));
             File.WriteAllText(Path.Combine(_root, "config", _version, "AsfalisConfigSetting.xml"), definitions);
             _modules = Path.Combine(_root, "modules");
@@ -103,6 +106,8 @@ namespace SettingUtility.Tests
             Assert.True(List(preference, "195").IsOnMemoryMode);
             Assert.True(List(preference, "195").UseStandaloneAdapter);
             Assert.True(Version(preference, "161").IsEnabled);
+            // An empty component path names no component, with or without a CAD version.
+            Assert.False(preference.AsfalisConfiguration.IsAdapterComponentInstalled(_modules, "999", null));
         }
 
         [Fact]
@@ -185,6 +190,18 @@ namespace SettingUtility.Tests
         [Fact]
         public void Shortcuts_AreCreatedWithTheirStartBatch_RecordedAndRemoved()
         {
+            string desktop = Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory)).FullName;
+            // Without an installation record the shortcut takes the default product name, and the missing
+            // post process is skipped.
+            var uninstalled = Load();
+            uninstalled.PrepareCadShortcutInDesktop(Version(uninstalled, "195"));
+            using (var record = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Elysium\Elysium\ShortcutsDesktop\195"))
+            {
+                Assert.EndsWith("Elysium 3DEXPERIENCE R2022x.lnk", (string)record.GetValue("R2022x"));
+            }
+            uninstalled.RemoveShortcutsInDesktop();
+            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Elysium\Elysium", false);
+
             string location = Path.Combine(_root, "suite");
             using (var key = Registry.LocalMachine.CreateSubKey(AdtKey + "\\" + _version))
             {
@@ -200,7 +217,6 @@ namespace SettingUtility.Tests
                 File.WriteAllText(script, "#!/bin/sh\necho ran > '" + ranMarker + "'\n");
                 Process.Start("chmod", "+x '" + script + "'").WaitForExit();
             }
-            string desktop = Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory)).FullName;
             try
             {
                 Directory.CreateDirectory(osds);

@@ -37,6 +37,7 @@ namespace SettingUtility.Tests
             Environment.SetEnvironmentVariable("ELY_E3DS_SETTING_UTILITY_DIR", null);
             Registry.LocalMachine.DeleteSubKeyTree(ProductRoot, false);
             Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Elysium\ASFALIS_Component", false);
+            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Other", false);
         }
 
         internal static string PreferenceFile(int user, string appName, string version) =>
@@ -91,6 +92,9 @@ namespace SettingUtility.Tests
             Assert.Equal(1, _manager.WriteSettings("ComponentTimeout", "x", 0, null, _version));
             Assert.Equal(1, _manager.ReadSettings("NoSuchKey", out _, -1, null, _version));
             Assert.Contains("roaming", File.ReadAllText(PreferenceFile(1, null, _version)));
+            // A folder stands where the layer's file goes: the write fails and says so.
+            Directory.CreateDirectory(PreferenceFile(2, "blocked", _version));
+            Assert.Equal(1, _manager.WriteSettings("LicenseServer", "x", 2, "blocked", _version));
         }
 
         [Fact]
@@ -112,7 +116,10 @@ namespace SettingUtility.Tests
             Assert.Contains("/cad", written);
             Assert.Equal(0, _manager.ReadCadBoolSettings("114", "NX2206", "IsEnabled", out bool enabled, 1, null, _version));
             Assert.False(enabled);
+            // A file newer than the manager's copy does not swallow the batch when it is saved.
+            File.SetLastWriteTime(PreferenceFile(1, null, _version), DateTime.Now.AddMinutes(1));
             Assert.Equal(0, _manager.WriteSettingsAtOnce(new Dictionary<string, string> { { "LicenseServer", "srv2" } }, 1, null, _version));
+            Assert.Contains("srv2", File.ReadAllText(PreferenceFile(1, null, _version)));
         }
 
         [Fact]
@@ -334,6 +341,8 @@ namespace SettingUtility.Tests
             SetValues(ProductRoot + @"\SettingUtility", ("ProductVersion", "9.1.0"));
             SetValues(ProductRoot + @"\app\1.0", ("ProductVersion", "1.0.5"), ("ComponentA", "1"), ("ComponentA_ProductVersion", "4.2"), ("ComponentB", "0"), ("ComponentB_ProductVersion", "4.3"));
             SetValues(@"SOFTWARE\Elysium\ASFALIS_Component\Installations\ASFALIS_Component-2.1", ("ProductVersion", "2.1.7"));
+            // The components key itself holds a version: its entry has no version of its own.
+            SetValues(ProductRoot + @"\Components", ("ProductVersion", "3.0"), ("Location", "/opt/suite"));
 
             Assert.True(PreferenceSU.GetProductVersion("app", "1.0", out string version));
             Assert.Equal("1.0.5", version);
@@ -348,6 +357,7 @@ namespace SettingUtility.Tests
             // A SettingUtility entry points at the SettingUtil folder, whatever the registry says.
             var settingUtility = infos.Single(i => string.Equals(i[PreferenceSU.KeyAppName], PreferenceSU.KeySettingUtility, StringComparison.OrdinalIgnoreCase));
             Assert.Equal(Environment.GetEnvironmentVariable("ELY_E3DS_SETTING_UTILITY_DIR"), settingUtility["Location"]);
+            Assert.Equal(Path.Combine("/opt/suite", "components"), infos.Single(i => i[PreferenceSU.KeyAppName] == "components")["Location"]);
         }
 
         [Fact]
@@ -370,6 +380,7 @@ namespace SettingUtility.Tests
             WriteFile(Path.Combine(_settingUtil, "config\\visibleitems.json"),
                 "{\"VisibleItemsList\":[{\"AppName\":\"app\",\"Items\":{\"optimizer_visibility\":false,\"reader_enabled_cad_id_list\":[\"117\"]}}]}");
             Registry.LocalMachine.CreateSubKey(ProductRoot + @"\SettingUtility\r1").Close();
+            Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Other\Line\SettingUtility\r2").Close();
 
             TestEnvironment.InNewDomain(() =>
             {
@@ -388,6 +399,10 @@ namespace SettingUtility.Tests
 
                 Assert.Equal(" /Company:\"Elysium\" /Series:\"3D-SUITE\" /AppName:\"my app\" /AppVersion:\"ex3\"", PreferenceSU.CreateArgument("my app", "ex3"));
                 Assert.Equal(" /Company:\"Elysium\" /Series:\"3D-SUITE\"", PreferenceSU.CreateArgument(null, ""));
+
+                // Another product's versions come from its own key.
+                PreferenceSU.SetCompanyAndSeries("Other", "Line");
+                Assert.Equal(new[] { "ex2", "ex3" }, PreferenceSU.InstalledVersions.Select(v => v.Version));
             });
         }
 

@@ -184,6 +184,7 @@ namespace SettingUtilImpl.Model
 				AdcInstallation = preference.AdcInstallation;
 				LicenseServer = preference.LicenseServer;
 				LicensePort = preference.LicensePort;
+				LicenseFile = preference.LicenseFile;
 				ComponentTimeout = preference.ComponentTimeout;
 				EnvironmentVariables = preference.EnvironmentVariables;
 				AsfalisModuleDirectory = preference.AsfalisModuleDirectory;
@@ -1041,6 +1042,7 @@ namespace SettingUtilImpl.Model
 				_registryHandler.OpenLocalMachineSubKey(Preference.RegistrySubKeyDesktopShortcuts, true, null);
 
 			RemoveShortcuts(cadId, shortcutsKey);
+			shortcutsKey?.Close();
 		}
 
 		public void RemoveShortcutsInProgramMenu(string cadId = null)
@@ -1055,6 +1057,7 @@ namespace SettingUtilImpl.Model
 				_registryHandler.OpenLocalMachineSubKey(Preference.RegistrySubKeyProgramMenuShortcuts, true, null);
 
 			RemoveShortcuts(cadId, shortcutsKey);
+			shortcutsKey?.Close();
 		}
 
 		/// <summary>
@@ -1132,6 +1135,7 @@ namespace SettingUtilImpl.Model
 						Logger.Warn(e);
 					}
 				}
+				subKey.Close();
 			}
 		}
 
@@ -1182,10 +1186,10 @@ namespace SettingUtilImpl.Model
 				if (File.Exists(exePath) == false)
 				{
 					Logger.Error(exePath + " does not exist.");
+					return;
 				}
 
-				// The step runs hidden and blocks until it ends; it is started even when the file
-				// check above fails.
+				// The step runs hidden and blocks until it ends.
 				using (var process = new System.Diagnostics.Process())
 				{
 					process.StartInfo.FileName = exePath;
@@ -1206,7 +1210,7 @@ namespace SettingUtilImpl.Model
 		public void PrepareCadShortcutInDesktop(ConfigurationCad configuration)
 		{
 			var args = CreateLaunchCadArguments(configuration.CadId, configuration.CadVersion);
-			var specName = InstallerHelper.Common.CreateShortcutSpecName(_adtInstallation.ProductName, configuration.CadId, configuration.CadVersionDisplayName);
+			var specName = InstallerHelper.Common.CreateShortcutSpecName(ProductName, configuration.CadId, configuration.CadVersionDisplayName);
 
 			InstallerHelper.Common.CreateStartCadBatch(configuration.CadId, configuration.CadInstallDir, configuration.CadVersion, GetDirectoryForShortcutBatchFile(), CadPluginDir, configuration.ConfigurationParameterDictionary);
 

@@ -95,8 +95,8 @@ internal static class PreferenceSUCommon
     {
         SetSpecialDirectory(new SpecialDirectory());
         SetFileSystemAccessor(new FileSystemAccessor());
-        // The version list gets RegKeyRoot as it stands now, the default company and series, and
-        // SetCompanyAndSeries does not rebuild it.
+        // The version list gets RegKeyRoot as it stands now, the default company and series;
+        // SetCompanyAndSeries rebuilds it for another product.
         SetVersionListAccessor(new VersionListAccessor(SpecialDirectory, FileAccessor, new RegistryAccessor(), RegKeyRoot));
         SetVisibleItemsListAccessor(new VisibleItemsListAccessor(SpecialDirectory, FileAccessor));
     }
@@ -210,6 +210,8 @@ internal static class PreferenceSUCommon
             Series = new SeriesInfo();
         else
             Series = new SeriesInfo(series);
+
+        SetVersionListAccessor(new VersionListAccessor(SpecialDirectory, FileAccessor, new RegistryAccessor(), RegKeyRoot));
 
         // Reading Logger here can initialize logging with the default log root if nothing has done
         // so yet.

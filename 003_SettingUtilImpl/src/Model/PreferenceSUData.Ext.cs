@@ -686,10 +686,10 @@ namespace SettingUtilImpl.Model
                 }
             }
 
-            // disable leftover configs (i.e. configs that are not in new list)
+            // disable leftover configs (i.e. enabled configs that are not in new list)
             if (oldCadList.Where(config => config.IsEnabled).Count() > 0)
             {
-                var leftover = oldCadList.Select(config => 
+                var leftover = oldCadList.Where(config => config.IsEnabled).Select(config => 
                 {
                     var newConfig = new PreferenceSUData.CadConfiguration
                     {
@@ -1011,6 +1011,10 @@ namespace SettingUtilImpl.Model
                              && (Nullable.GetUnderlyingType(prop.PropertyType).Name == typeof(bool).Name)))
                     {
                         prop.SetValue(config, bool.Parse(value));
+                    }
+                    else
+                    {
+                        return false;
                     }
                     return true;
                 }

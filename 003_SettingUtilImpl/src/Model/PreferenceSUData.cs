@@ -99,8 +99,9 @@ namespace SettingUtilImpl.Model
             }
         }
         /// <summary>
-        /// Unreadable or empty text gives the defaults of an empty V2 record. The DefinedPath
-        /// values are set afterwards, so they override any paths stored in the file.
+        /// Empty text, or JSON that reads as null, gives the defaults of an empty V2 record; text
+        /// that is not JSON throws, and the callers reject that file. The DefinedPath values are
+        /// set afterwards, so they override any paths stored in the file.
         /// </summary>
         public PreferenceSUData(string jsonText, DefinedPath initialData)
         {

@@ -81,14 +81,17 @@ namespace SettingUtilImpl.ViewModel
 	        {
 		        if (_isStandaloneModeSupported)
 		        {
-					// The result is cached on first read. If the label has no "(", the field stays
-					// null, so this returns null and the search runs again on every read.
+					// The result is cached on first read; a label with no "(" is taken whole.
 					if (_standaloneSettingsLabel == null)
 					{
 						var size = Label.IndexOf("(");
 						if (size >= 0)
 						{
 							_standaloneSettingsLabel = Label.Substring(0, size).TrimEnd();
+						}
+						else
+						{
+							_standaloneSettingsLabel = Label;
 						}
 					}
 					return _standaloneSettingsLabel;

@@ -151,12 +151,14 @@ namespace SettingUtilImpl.ViewModel
 										process.WaitForExit();
 										process.Close();
 									}
-									catch
+									catch (Exception e)
 									{
+										// Declined or not started: nothing was created, and
+										// the dialog stays open.
+										_logger.Error(e.Message);
+										return;
 									}
 								}
-								// IsOk becomes true even when the elevated run is declined or
-								// fails, because errors from the launch are swallowed above.
 								IsOk = true;
 								base.OnRequestClose();
 							},

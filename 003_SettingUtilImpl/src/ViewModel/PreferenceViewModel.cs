@@ -112,8 +112,9 @@ namespace SettingUtilImpl.ViewModel
                 }
             }
             InitializeCadPreferenceViewModelList();
-            AtsLoginName = "admin";
-            AtsPassword = "admin";
+            // The upload account comes from the environment, not from the code.
+            AtsLoginName = Environment.GetEnvironmentVariable("ELY_ATS_LOGIN_NAME");
+            AtsPassword = Environment.GetEnvironmentVariable("ELY_ATS_PASSWORD");
             AtsUploadFileServerId = 1;
             AtsUploadFileServerPath = "\\\\fileshare.example\\workdir\\atstest\\upload";
         }
@@ -209,12 +210,11 @@ namespace SettingUtilImpl.ViewModel
         }
 
         /// <summary>
-        /// First() throws on an empty ConfigurationList; only a null list is skipped by the
-        /// null-conditional.
+        /// A null or empty ConfigurationList has no config definitions to show.
         /// </summary>
         private bool IsCadPreferenceVisible(Preference.CadConfigurationList list)
         {
-            return list.ConfigurationList?.First()?.ConfigDefinitionList.Count() > 0 ||
+            return list.ConfigurationList?.FirstOrDefault()?.ConfigDefinitionList.Count() > 0 ||
                     Preference.AsfalisConfiguration.IsInstallDirectorySettingRequired(list.CadId);
         }
 
@@ -290,14 +290,15 @@ namespace SettingUtilImpl.ViewModel
         }
 
         /// <summary>
-        /// Rebuilds the lists before raising notifications, so bindings read the new view models.
-        /// _componentTimeout and _selectedLenghUnit are not reset here, so those two cached values
-        /// can still show the previous Preference.
+        /// Rebuilds the lists and drops the cached timeout and length unit before raising
+        /// notifications, so bindings read the new Preference.
         /// </summary>
         private void Refresh()
         {
             InitializeCadPreferenceViewModelList();
             InitializeScenarioDirectoryList();
+            _componentTimeout = null;
+            _selectedLenghUnit = null;
 
             OnPropertyChanged("LicenseServer");
             OnPropertyChanged("LicensePort");
@@ -433,7 +434,7 @@ namespace SettingUtilImpl.ViewModel
         {
             get
             {
-                // Cached once; a later replacement of Preference does not reset this cache.
+                // Cached until Refresh drops it for a new Preference.
                 if (_componentTimeout == null)
                 {
                     _componentTimeout = TimeoutConverter.Convert(Preference.ComponentTimeout);

@@ -217,10 +217,15 @@ namespace SettingUtilImpl.Model.Asfalis
                         string componentPath = null;
                         foreach (var condition in conditions)
                         {
-                            // With no CAD version, any condition whose path exists is enough.
+                            // With no CAD version, any condition whose path is set and exists is
+                            // enough.
                             if (cadVersion == null)
                             {
                                 // ignore cadVersion
+                                if (string.IsNullOrEmpty(condition.ComponentPath))
+                                {
+                                    continue;
+                                }
                                 componentPath = Path.Combine(moduleDirectory, condition.ComponentPath);
                                 if (!File.Exists(componentPath) &&
                                     !Directory.Exists(componentPath))
@@ -263,7 +268,7 @@ namespace SettingUtilImpl.Model.Asfalis
 
         /// <summary>
         /// Returns true when any condition of the named service points to an existing file or
-        /// directory under the module directory.
+        /// directory under the module directory; an empty component path points to nothing.
         /// </summary>
         public bool IsOptimizerComponentInstalled(string moduleDirectory, string serviceId)
         {
@@ -277,7 +282,7 @@ namespace SettingUtilImpl.Model.Asfalis
                         foreach (var condition in conditions)
                         {
                             var componentPath = Path.Combine(moduleDirectory, condition.ComponentPath);
-                            if (File.Exists(componentPath) || Directory.Exists(componentPath))
+                            if (!string.IsNullOrEmpty(condition.ComponentPath) && (File.Exists(componentPath) || Directory.Exists(componentPath)))
                             {
                                 return true;
                             }
@@ -426,7 +431,7 @@ namespace SettingUtilImpl.Model.Asfalis
                 foreach (var condition in service.ConditionList.Items)
                 {
                     var fullComponentPath = Path.Combine(moduleDirectory, condition.ComponentPath);
-                    if (File.Exists(fullComponentPath) || Directory.Exists(fullComponentPath))
+                    if (!string.IsNullOrEmpty(condition.ComponentPath) && (File.Exists(fullComponentPath) || Directory.Exists(fullComponentPath)))
                     {
                         installedServiceList.Add(new InstalledService()
                         {

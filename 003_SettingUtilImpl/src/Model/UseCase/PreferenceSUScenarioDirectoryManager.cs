@@ -48,27 +48,34 @@ namespace SettingUtilImpl.Model.UseCase
             {
                 return false;
             }
-            AddScenarioDirectoryImpl(pref, scenarioLabel, scenarioDir, csvFilePath);
+            if (!AddScenarioDirectoryImpl(pref, scenarioLabel, scenarioDir, csvFilePath))
+            {
+                return false;
+            }
             return WriteSettings(pref);
         }
         /// <summary>
         /// シナリオディレクトリ情報の更新の実体
         /// </summary>
-        private static void AddScenarioDirectoryImpl(PreferenceSUData pref, string scenarioLabel, string scenarioDir, string csvFilePath)
+        private static bool AddScenarioDirectoryImpl(PreferenceSUData pref, string scenarioLabel, string scenarioDir, string csvFilePath)
         {
             // Null or empty folder and CSV arguments are skipped, so one call can add a single
-            // folder, a CSV list, or both.
+            // folder, a CSV list, or both; a CSV file that can't be read fails the call.
             if (!string.IsNullOrEmpty(scenarioDir))
             {
                 pref.ScenarioDirectoryList.Add(new PreferenceSUData.ScenarioInfo(scenarioDir, scenarioLabel));
             }
-            if (!string.IsNullOrEmpty(csvFilePath)
-                   && LoadScenarioDirectoryFromCsvFile(csvFilePath, out List<PreferenceSUData.ScenarioInfo> scenarioList))
+            if (!string.IsNullOrEmpty(csvFilePath))
             {
+                if (!LoadScenarioDirectoryFromCsvFile(csvFilePath, out List<PreferenceSUData.ScenarioInfo> scenarioList))
+                {
+                    return false;
+                }
                 // Entries are appended without duplicate checks, so the same folder can be listed
                 // more than once.
                 pref.ScenarioDirectoryList.AddRange(scenarioList);
             }
+            return true;
         }
         /// <summary>
         /// ラベルとディレクトリのペアが格納されたcsvファイルからディレクトリ一覧を取得し、SU設定情報に挿入する
@@ -95,8 +102,10 @@ namespace SettingUtilImpl.Model.UseCase
                     }
                 }
             }
-            catch
+            catch (Exception e)
             {
+                PreferenceSUCommon.Logger.Error(e.Message);
+                scenarioList.Clear();
             }
             return scenarioList.Count > 0;
         }
@@ -133,9 +142,9 @@ namespace SettingUtilImpl.Model.UseCase
             }
             // [0]は削除対象外
             var d = pref.ScenarioDirectoryList[0];
-            // Entries with the matching label are removed; if that empties the list, the saved
-            // first entry is put back, so at least one entry always remains.
-            pref.ScenarioDirectoryList.RemoveAll(item => item.Label == label);
+            // Entries other than the first with the matching label are removed; if the list
+            // empties anyway, the saved first entry is put back, so at least one entry remains.
+            pref.ScenarioDirectoryList.RemoveAll(item => item != d && item.Label == label);
             if (pref.ScenarioDirectoryList.Count < 1)
             {
                 pref.ScenarioDirectoryList.Add(d);

@@ -136,7 +136,8 @@ namespace SettingUtilImpl.Model.UseCase
                 case var name when string.Equals(name, "SettingUtility", StringComparison.OrdinalIgnoreCase):
                     return SpecialDirectory.SettingUtilDirectory;
                 case var name when string.Equals(name, "Components", StringComparison.OrdinalIgnoreCase):
-                    return Path.Combine(location, appVersion, appName);
+                    // The entry of the application key itself has no version.
+                    return Path.Combine(location, appVersion ?? string.Empty, appName);
                 default:
                     return location;
             }

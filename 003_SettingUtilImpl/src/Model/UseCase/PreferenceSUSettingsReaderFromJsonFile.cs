@@ -34,8 +34,9 @@ namespace SettingUtilImpl.Model.UseCase
                     return PreferenceSUCommon.CreateJsonFile(jsonFile, pref);
                 }
             }
-            catch
+            catch (System.Exception e)
             {
+                PreferenceSUCommon.Logger.Error(e.Message);
             }
             return false;
         }
@@ -74,8 +75,9 @@ namespace SettingUtilImpl.Model.UseCase
                 }
                 return true;
             }
-            catch
+            catch (System.Exception e)
             {
+                PreferenceSUCommon.Logger.Error(e.Message);
             }
             return false;
         }

@@ -71,11 +71,13 @@ namespace SettingUtilImpl.Model.UseCase
                     args += " /RunAs";
                     args += PreferenceSUCommon.CreateArgument(appName, PreferenceSUCommon.Version(appVersion).Version);
                     args += " /TargetPath:\"" + tempFile + "\"";
+                    var oldTime = newTime;
                     Process.RunAsAdministratorSync(PreferenceSUCommon.SettingUtilExePath, args);
                     // The timestamp is read again only after the synchronous elevated run has
-                    // finished, so it reflects the file the child wrote.
-                    newTime = FileAccessor.GetLastWriteTime(filePath).DateTime;
-                    return true;
+                    // finished; the write counts only when the child left a newer file.
+                    var written = FileAccessor.GetLastWriteTime(filePath);
+                    newTime = written.Success ? written.DateTime : oldTime;
+                    return written.Success && newTime != oldTime;
                 }
                 catch (System.ComponentModel.Win32Exception e)
                 {

@@ -254,10 +254,8 @@ namespace SettingUtilImpl.Model.Vps
                 //処理に失敗しても、
                 if (ret >= 0)
                 {
-                    // File.Copy without overwrite throws if the job folder already has this
-                    // instruction file; the throw skips the saved copy and RemoveTempFiles, and
-                    // the temporary files stay until the next cleanup.
-                    File.Copy(Creo2VpsIniTempPath, Path.Combine(jobWorkDir, Path.GetFileName(Creo2VpsIniPath)));
+                    // An instruction file already in the job folder is replaced.
+                    File.Copy(Creo2VpsIniTempPath, Path.Combine(jobWorkDir, Path.GetFileName(Creo2VpsIniPath)), true);
                     // The saved copy in the application data folder is overwritten every time, so
                     // the next job starts from this job's settings.
                     if (_preference.SavePreviousTranslationOption)
@@ -274,11 +272,11 @@ namespace SettingUtilImpl.Model.Vps
             {
                 _logger.Error("Failed to apply parameter file to drareza vps ini");
                 _logger.Error(ex.Message);
+                ret = -1;
             }
             // Returns true when the converter was skipped (no temporary parameter file, so ret
-            // stays 0) or exited with a positive code; only a negative code, including -1 for a
-            // missing executable, gives false. An exception thrown after a successful conversion
-            // also returns true, because ret is not changed in the catch.
+            // stays 0) or exited with a positive code; a negative code, including -1 for a
+            // missing executable, or an exception gives false.
             return ret >= 0;
         }
 
@@ -376,13 +374,14 @@ namespace SettingUtilImpl.Model.Vps
                 CreateNoWindow = true,
                 UseShellExecute = false,
             };
-            var process = Process.Start(ps);
+            using (var process = Process.Start(ps))
+            {
+                if (process != null) process.WaitForExit();
 
-            if (process != null) process.WaitForExit();
-
-            // If Process.Start returns null, reading ExitCode throws and the exception reaches the
-            // caller.
-            return process.ExitCode;
+                // If Process.Start returns null, reading ExitCode throws and the exception reaches
+                // the caller.
+                return process.ExitCode;
+            }
         }
     }
 }

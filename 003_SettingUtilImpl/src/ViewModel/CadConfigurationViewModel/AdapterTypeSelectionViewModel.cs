@@ -22,12 +22,11 @@ namespace SettingUtilImpl.ViewModel.CadConfigurationViewModel
                 this.DefaultAdapterType = (bool)isFwbAdapterDefault ? 2 : 1;
             }
             _forWriter = forWriter;
-            // The first entry is labelled after whichever adapter is the default.
-            // isFwbAdapterDefault is cast here without a null check, so it throws when null even
-            // though the code above allows for null.
+            // The first entry is labelled after whichever adapter is the default; with no default
+            // given it is the legacy one.
             this.AdapterTypeList = new List<string>
             {
-                (bool)isFwbAdapterDefault ? Resources.LabelUseDefaultNewAdapter : Resources.LabelUseDefaultLegacyAdapter,
+                isFwbAdapterDefault == true ? Resources.LabelUseDefaultNewAdapter : Resources.LabelUseDefaultLegacyAdapter,
                 Resources.LabelUseLegacyAdapter,
                 Resources.LabelUseNewAdapter
             };

@@ -15,8 +15,8 @@ namespace SettingUtilImpl.Model.Asfalis.AdcSetting
     public class ControllerSetting
     {
         /// <summary>
-        /// Cache keyed by language; an entry is stored before the JSON merge, so a failed merge
-        /// still leaves a partly merged setting cached.
+        /// Cache keyed by language; an entry is stored before the JSON merge and removed again
+        /// when the merge fails.
         /// </summary>
         private static readonly Dictionary<string, ControllerSetting> _controllerSetting = new Dictionary<string, ControllerSetting>();
 
@@ -209,17 +209,17 @@ namespace SettingUtilImpl.Model.Asfalis.AdcSetting
                             }
                         }
                     }
-
-                    // Runs once per JSON service, so ValueList entries are appended again each
-                    // time and error codes are rebuilt each time.
-                    _controllerSetting[lang].OnDeserialized();
                 }
+
+                // Runs once, after every JSON service is merged.
+                _controllerSetting[lang].OnDeserialized();
             }
             catch (Exception e)
             {
-                // Errors are only written to the console; the caller sees null or a partly merged
-                // setting.
+                // Errors are only written to the console; the caller sees null, and the next call
+                // reads the files again.
                 Console.WriteLine(e.Message);
+                _controllerSetting.Remove(lang);
             }
 
             return _controllerSetting.TryGetValue(lang, out var setting) ? setting : null;
