@@ -104,10 +104,11 @@ namespace SettingUtilImpl.Model.UseCase
             }
             catch (Exception e)
             {
+                // A file that can't be read to its end adds nothing.
                 PreferenceSUCommon.Logger.Error(e.Message);
-                scenarioList.Clear();
+                return false;
             }
-            return scenarioList.Count > 0;
+            return true;
         }
 
         /// <summary>
