@@ -108,6 +108,10 @@ namespace SettingUtility.Tests
             Assert.True(Version(preference, "161").IsEnabled);
             // An empty component path names no component, with or without a CAD version.
             Assert.False(preference.AsfalisConfiguration.IsAdapterComponentInstalled(_modules, "999", null));
+
+            // Option definitions whose JSON part can't be read are not kept half read.
+            File.WriteAllText(Path.Combine(_root, "config", _version, "ngx_option_en.xml"), "<ControllerSetting />");
+            Assert.Null(Load().AsfalisConfiguration.ControllerSetting);
         }
 
         [Fact]
