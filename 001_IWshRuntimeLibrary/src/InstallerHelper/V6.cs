@@ -69,8 +69,9 @@ namespace InstallerHelper
                 {
                     // Both streams are read while the tool runs, so its output never fills a pipe
                     // and holds it.
-                    pro.OutputDataReceived += (sender, e) => { if (e.Data != null) Console.WriteLine(e.Data); };
-                    pro.ErrorDataReceived += (sender, e) => { if (e.Data != null) Console.WriteLine(e.Data); };
+                    DataReceivedEventHandler print = (sender, e) => { if (e.Data != null) Console.WriteLine(e.Data); };
+                    pro.OutputDataReceived += print;
+                    pro.ErrorDataReceived += print;
                     pro.BeginOutputReadLine();
                     pro.BeginErrorReadLine();
                     // A tool still running after 10 seconds, or ending with an error code, has not
