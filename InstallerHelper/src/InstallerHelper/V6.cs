@@ -1,4 +1,3 @@
-using IWshRuntimeLibrary;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -9,10 +8,6 @@ using System.Text;
 
 namespace InstallerHelper
 {
-#pragma warning disable CS8602 // null 参照の可能性があるものの逆参照です。
-#pragma warning disable CS8622 // パラメーターの型における参照型の NULL 許容性が、ターゲット デリゲートと一致しません (おそらく NULL 許容性の属性のため)。
-
-
     /// <summary>
     /// Static helpers for locating a V6 installation, generating its environment file and writing
     /// the launcher batch file.
@@ -24,14 +19,14 @@ namespace InstallerHelper
 
 
         /// <summary>
-        /// Returns false when setcatenv.exe is missing or the process cannot be started; a nonzero
-        /// exit code or a timeout still returns true.
+        /// Returns false when setcatenv.exe is missing, the process cannot be started, it times out
+        /// or it ends with a nonzero exit code.
         /// </summary>
         private static bool CreateEnvTextForV6(string installDir, string osdsDir, string envDirPath, string catEnvFileName, string baseEnvFileName)
         {
             // 環境変数を作成するファイルのパス 
-            string setcatenv_path = System.IO.Path.Combine(osdsDir, @"code\bin", @"setcatenv.exe");
-            if (!File.Exists(setcatenv_path))
+            string setCatEnvPath = Path.Combine(osdsDir, @"code\bin", @"setcatenv.exe");
+            if (!File.Exists(setCatEnvPath))
             {
                 return false;
             }
@@ -56,7 +51,7 @@ namespace InstallerHelper
             arguments += @" -menu no";
 
             ProcessStartInfo info = new ProcessStartInfo();
-            info.FileName = setcatenv_path;
+            info.FileName = setCatEnvPath;
             info.Arguments = arguments;
             info.CreateNoWindow = true;
             info.UseShellExecute = false;
@@ -65,23 +60,23 @@ namespace InstallerHelper
 
             try
             {
-                using (Process pro = System.Diagnostics.Process.Start(info))
+                using (Process process = Process.Start(info))
                 {
                     // Both streams are read while the tool runs, so its output never fills a pipe
                     // and holds it.
                     DataReceivedEventHandler print = (sender, e) => { if (e.Data != null) Console.WriteLine(e.Data); };
-                    pro.OutputDataReceived += print;
-                    pro.ErrorDataReceived += print;
-                    pro.BeginOutputReadLine();
-                    pro.BeginErrorReadLine();
+                    process.OutputDataReceived += print;
+                    process.ErrorDataReceived += print;
+                    process.BeginOutputReadLine();
+                    process.BeginErrorReadLine();
                     // A tool still running after 10 seconds, or ending with an error code, has not
                     // written the file.
-                    if (!pro.WaitForExit(10000))  // 時間制限10秒
+                    if (!process.WaitForExit(10000))  // 時間制限10秒
                     {
                         return false;
                     }
-                    pro.WaitForExit();
-                    return pro.ExitCode == 0;
+                    process.WaitForExit();
+                    return process.ExitCode == 0;
                 }
             }
             catch (Exception e)
@@ -242,7 +237,7 @@ start """" ""%CATSTART_EXE%"" -run 3DEXPERIENCE -env ELY_3DEX_ASL_%CADVer% -dire
             var buffer = new byte[longestPatternLength];
 
             var readBytes = 0;
-            using (var stream = System.IO.File.OpenRead(filePath))
+            using (var stream = File.OpenRead(filePath))
             {
                 // A single Read may return fewer bytes than requested, and a pattern longer than
                 // readBytes counts as no match.
