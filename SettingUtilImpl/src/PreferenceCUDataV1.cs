@@ -1302,36 +1302,36 @@ namespace SettingUtilImpl
                         // entries, and keys found only in this instance are kept. If this instance
                         // holds no dictionary for the property, the indexer throws and the catch
                         // skips that property.
-                        var disctionary = prop.GetValue(newData, null) as Dictionary<string, string>;
+                        var dictionary = prop.GetValue(newData, null) as Dictionary<string, string>;
                         var thisDictionary = prop.GetValue(this, null) as Dictionary<string, string>;
-                        foreach (var param in disctionary)
+                        foreach (var param in dictionary)
                         {
                             thisDictionary[param.Key] = param.Value;
                         }
                     }
                     else if (prop.GetValue(newData, null) is Dictionary<string, bool>)
                     {
-                        var disctionary = prop.GetValue(newData, null) as Dictionary<string, bool>;
+                        var dictionary = prop.GetValue(newData, null) as Dictionary<string, bool>;
                         var thisDictionary = prop.GetValue(this, null) as Dictionary<string, bool>;
-                        foreach (var param in disctionary)
+                        foreach (var param in dictionary)
                         {
                             thisDictionary[param.Key] = param.Value;
                         }
                     }
                     else if (prop.GetValue(newData, null) is Dictionary<string, int>)
                     {
-                        var disctionary = prop.GetValue(newData, null) as Dictionary<string, int>;
+                        var dictionary = prop.GetValue(newData, null) as Dictionary<string, int>;
                         var thisDictionary = prop.GetValue(this, null) as Dictionary<string, int>;
-                        foreach (var param in disctionary)
+                        foreach (var param in dictionary)
                         {
                             thisDictionary[param.Key] = param.Value;
                         }
                     }
                     else if (prop.GetValue(newData, null) is Dictionary<string, double>)
                     {
-                        var disctionary = prop.GetValue(newData, null) as Dictionary<string, double>;
+                        var dictionary = prop.GetValue(newData, null) as Dictionary<string, double>;
                         var thisDictionary = prop.GetValue(this, null) as Dictionary<string, double>;
-                        foreach (var param in disctionary)
+                        foreach (var param in dictionary)
                         {
                             thisDictionary[param.Key] = param.Value;
                         }
@@ -1429,9 +1429,9 @@ namespace SettingUtilImpl
                                     }
                                     else if (param.GetValue(newConfig, null) is Dictionary<string, string>)
                                     {
-                                        var disctionary = param.GetValue(newConfig, null) as Dictionary<string, string>;
+                                        var dictionary = param.GetValue(newConfig, null) as Dictionary<string, string>;
                                         var thisDictionary = param.GetValue(config, null) as Dictionary<string, string>;
-                                        foreach (var elem in disctionary)
+                                        foreach (var elem in dictionary)
                                         {
                                             thisDictionary[elem.Key] = elem.Value;
                                         }

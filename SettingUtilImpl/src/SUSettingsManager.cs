@@ -14,7 +14,7 @@ namespace SettingUtilImpl
 		/// There is a single shared instance, and settingsMap and isLocked are used without
 		/// synchronisation.
 		/// </summary>
-		private static readonly SUSettingsManager _csManager = new SUSettingsManager();
+		private static readonly SUSettingsManager _instance = new SUSettingsManager();
 
 		private readonly Dictionary<Tuple<int, string, string>, SUSettings> settingsMap = new Dictionary<Tuple<int, string, string>, SUSettings>();
 
@@ -37,7 +37,7 @@ namespace SettingUtilImpl
 		/// <returns>SUSettingsManager クラスのインスタンス</returns>
 		public static SUSettingsManager GetInstance()
 		{
-			return _csManager;
+			return _instance;
 		}
 
 		internal SUSettings GetSettings(int iUser, string appName, string appVersion)
@@ -367,8 +367,8 @@ namespace SettingUtilImpl
 		{
 			cadIdList = null;
 
-			var ret = this.ReadCadId(out string[] idArry, iUser, appName, appVersion);
-			if (ret == 0) cadIdList = new List<string>(idArry);
+			var ret = this.ReadCadId(out string[] idArray, iUser, appName, appVersion);
+			if (ret == 0) cadIdList = new List<string>(idArray);
 
 			return ret;
 		}
@@ -407,16 +407,15 @@ namespace SettingUtilImpl
 
 			foreach (var setting in GetPriorityForRead(iUser, appName, appVersion))
 			{
-				string[] _ids, _versions, _keys, _values;
-				if (GetSettings(setting).GetPrefData().ReadAllCadSettings(out _ids, out _versions, out _keys, out _values))
+				string[] ids, versions, keys, values;
+				if (GetSettings(setting).GetPrefData().ReadAllCadSettings(out ids, out versions, out keys, out values))
 				{
-					for (var i = 0; i < _ids.Length; i++)
+					for (var i = 0; i < ids.Length; i++)
 					{
 						//リストにまだ存在していなければリストに追加
-						if (settingList.Find(_settings => (_settings[0] == _ids[i] && _settings[1] == _versions[i] && _settings[2] == _keys[i])) == null)
+						if (settingList.Find(entry => (entry[0] == ids[i] && entry[1] == versions[i] && entry[2] == keys[i])) == null)
 						{
-							var str = new string[4] { _ids[i], _versions[i], _keys[i], _values[i] };
-							settingList.Add(str);
+							settingList.Add(new string[4] { ids[i], versions[i], keys[i], values[i] });
 						}
 					}
 				}
@@ -468,14 +467,14 @@ namespace SettingUtilImpl
 			records = new List<Tuple<string, string, string, string>>();
 
 			var ret = this.ReadAllCadSettings(
-						out var cadIdArry, out var cadVerArry, out var setKeyArry, out var setValArry,
+						out var cadIdArray, out var cadVersionArray, out var settingKeyArray, out var settingValueArray,
 						iUser, appName, appVersion);
 			if (ret != 0) return ret;
 
-			for (int i = 0; i < setKeyArry.Length; ++i)
+			for (int i = 0; i < settingKeyArray.Length; ++i)
 			{
 				records.Add(new Tuple<string, string, string, string>(
-						cadIdArry[i], cadVerArry[i], setKeyArry[i], setValArry[i]));
+						cadIdArray[i], cadVersionArray[i], settingKeyArray[i], settingValueArray[i]));
 			}
 
 			return ret;
@@ -715,8 +714,8 @@ namespace SettingUtilImpl
 			{
 				// The tuple is compared field by field so a repeated write to the same layer is
 				// queued only once.
-				if (modifiedSettings.Find(_setting => (_setting.Item1 == user
-					&& _setting.Item2 == appName && _setting.Item3 == appVersion)) == null)
+				if (modifiedSettings.Find(queued => (queued.Item1 == user
+					&& queued.Item2 == appName && queued.Item3 == appVersion)) == null)
 				{
 					modifiedSettings.Add(Tuple.Create(user, appName, appVersion));
 				}

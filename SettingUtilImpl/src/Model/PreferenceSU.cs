@@ -39,7 +39,7 @@ namespace SettingUtilImpl.Model
         static PreferenceSUSettingsLoaderRecursively SettingsLoaderRecursively { get; } = null;
         static PreferenceSUSettingsCopier SettingsCopier { get; } = null;
         static PreferenceSUSettingsInitializer Initializer { get; } = null;
-        static PreferenceSUSettingsClearer SettingsClear { get; } = null;
+        static PreferenceSUSettingsClearer SettingsClearer { get; } = null;
         static PreferenceSUComponentDirectoryGetter ComponentDirectoryGetter { get; } = null;
         static PreferenceSULogRootDirectoryGetter LogRootDirectoryGetter { get; } = null;
         static PreferenceSUSettingsReaderFromJsonFile SettingsReaderFromJsonFile { get; } = null;
@@ -63,7 +63,7 @@ namespace SettingUtilImpl.Model
             // one helper that needs both the loader and the writer.
             var copier = new PreferenceSULatestSettingsCopier(FileAccessor, SettingsLoader, SettingsWriter);
             Initializer = new PreferenceSUSettingsInitializer(SettingsWriter, copier);
-            SettingsClear = new PreferenceSUSettingsClearer(FileAccessor);
+            SettingsClearer = new PreferenceSUSettingsClearer(FileAccessor);
             ComponentDirectoryGetter = new PreferenceSUComponentDirectoryGetter(SettingsLoaderRecursively);
             LogRootDirectoryGetter = new PreferenceSULogRootDirectoryGetter(SettingsLoaderRecursively);
             SettingsReaderFromJsonFile = new PreferenceSUSettingsReaderFromJsonFile(SettingsLoader, SettingsLoaderRecursively);
@@ -183,7 +183,7 @@ namespace SettingUtilImpl.Model
 
         public static bool Clear(int user, string appName, string appVersion)
         {
-            return SettingsClear.Clear(user, appName, appVersion);
+            return SettingsClearer.Clear(user, appName, appVersion);
         }
 
         public static bool CopySettings(int user, string appVersion, string settingFileSource, string settingFileSourceSL)

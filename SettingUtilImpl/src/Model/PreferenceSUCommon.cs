@@ -240,21 +240,21 @@ internal static class PreferenceSUCommon
     /// </summary>
     public static string CreateArgument(string appName, string appVersion)
     {
-        string? argus = "";
+        string? arguments = "";
 
         if (!string.IsNullOrEmpty(Company))
-            argus += " /Company:\"" + Company + "\"";
+            arguments += " /Company:\"" + Company + "\"";
 
         if (!string.IsNullOrEmpty(Series.Display))
-            argus += " /Series:\"" + Series.Display + "\"";
+            arguments += " /Series:\"" + Series.Display + "\"";
 
         if (!string.IsNullOrEmpty(appName))
-            argus += " /AppName:\"" + appName + "\"";
+            arguments += " /AppName:\"" + appName + "\"";
 
         if (!string.IsNullOrEmpty(appVersion))
-            argus += " /AppVersion:\"" + appVersion + "\"";
+            arguments += " /AppVersion:\"" + appVersion + "\"";
 
-        return argus;
+        return arguments;
     }
 
     public static IEnumerable<AppVersion> Versions => VersionListAccessor.Versions;
@@ -456,9 +456,9 @@ internal static class PreferenceSUCommon
         int user = saveToAllUser ? 0 : -1; // AllUser or UserSpecific            
         // The view-model scope differs from the load scope: 0 for all users, 2 for locally bound
         // user data.
-        int ifs = saveToAllUser ? 0 : 2; // AllUser or LocallyBound
+        int viewModelUser = saveToAllUser ? 0 : 2; // AllUser or LocallyBound
 
-        PreferenceViewModel prefVM = new PreferenceViewModel(new PreferenceLoader().Load(null, appName, version, user), new UserInteraction(), Versions.Select(v => v.Version), ifs);
+        PreferenceViewModel prefVM = new PreferenceViewModel(new PreferenceLoader().Load(null, appName, version, user), new UserInteraction(), Versions.Select(v => v.Version), viewModelUser);
         prefVM.PrepareCadStartupCommandViewModel.Command.Execute(null);
     }
 
@@ -523,17 +523,16 @@ internal static class PreferenceSUCommon
         _logRootDirectory = logRootDirectory;
 
         var hierarchy = (Hierarchy)LogManager.GetRepository();
-        var logRepository = LogManager.GetRepository();
-        Logger logger = hierarchy.LoggerFactory.CreateLogger(logRepository, null);
+        Logger logger = hierarchy.LoggerFactory.CreateLogger(hierarchy, null);
         // If the cast fails, appender is null and no appender is attached.
         var appender = GetLogAppender() as RollingFileAppender;
         if (appender is not null)
             logger.AddAppender(appender);
 
-        log4net.Config.BasicConfigurator.Configure((Hierarchy)LogManager.GetRepository(), appender);
+        log4net.Config.BasicConfigurator.Configure(hierarchy, appender);
     }
 
-    private static log4net.Appender.IAppender GetLogAppender()
+    private static IAppender GetLogAppender()
     {
         // Class names appear in log lines only at debug level.
         string option = LogLevel == Level.Debug ? "%class" : "";
@@ -618,7 +617,7 @@ internal static class PreferenceSUCommon
             // Lazily created. The first access decides the log root through
             // PreferenceSU.GetLogRootDirectory.
             if (_logger == null)
-                _logger = GetLogger(typeof(SettingUtilImpl.Model.PreferenceSU), SettingUtilImpl.Model.PreferenceSU.GetLogRootDirectory());
+                _logger = GetLogger(typeof(PreferenceSU), PreferenceSU.GetLogRootDirectory());
 
             return _logger;
         }

@@ -48,7 +48,7 @@ namespace SettingUtilImpl.ViewModel
         private CommandViewModel _okCommandViewModel;
         private CommandViewModel _cancelCommandViewModel;
         private DirectorySelectionCommandViewModel _logRootDirectorySelectionCommandViewModel;
-        private LengthUnitComboBoxData _selectedLenghUnit = null;
+        private LengthUnitComboBoxData _selectedLengthUnit = null;
         private CommandViewModel _showLicenseStatusCommandViewModel;
         private CommandViewModel _about3DxSUITECommandViewModel;
 
@@ -298,7 +298,7 @@ namespace SettingUtilImpl.ViewModel
             InitializeCadPreferenceViewModelList();
             InitializeScenarioDirectoryList();
             _componentTimeout = null;
-            _selectedLenghUnit = null;
+            _selectedLengthUnit = null;
 
             OnPropertyChanged("LicenseServer");
             OnPropertyChanged("LicensePort");
@@ -1208,21 +1208,21 @@ namespace SettingUtilImpl.ViewModel
         {
             get
             {
-                if (_selectedLenghUnit == null)
+                if (_selectedLengthUnit == null)
                 {
                     // Cached on first read; null when no unit matches the stored index.
-                    _selectedLenghUnit = LengthUnitComboBoxCollection.FirstOrDefault(item => item.Index == Preference.LengthUnit);
+                    _selectedLengthUnit = LengthUnitComboBoxCollection.FirstOrDefault(item => item.Index == Preference.LengthUnit);
                 }
-                return _selectedLenghUnit;
+                return _selectedLengthUnit;
             }
 
             set
             {
-                if (_selectedLenghUnit != value)
+                if (_selectedLengthUnit != value)
                 {
                     // Throws on a null value.
                     Preference.LengthUnit = value.Index;
-                    _selectedLenghUnit = value;
+                    _selectedLengthUnit = value;
                     OnPropertyChanged("SelectedLengthUnit");
                 }
             }

@@ -41,20 +41,20 @@ namespace SettingUtilImpl.Model.UseCase
             }
 
             // 新しいバージョン順に検索する。
-            PreferenceSUData data3 = null;
+            PreferenceSUData latestData = null;
             string fromVersion = string.Empty;
             {
                 // Versions are walked in reverse, relying on the list being ordered oldest first
                 // so the newest is tried first.
                 foreach (var ver in PreferenceSUCommon.Versions.Select(v => v.Version).Reverse())
                 {
-                    if (SettingsLoader.LoadSettings(user, appName, ver, default, out data3, out _))
+                    if (SettingsLoader.LoadSettings(user, appName, ver, default, out latestData, out _))
                     {
                         fromVersion = ver;
                         break;
                     }
                 }
-                if (data3 == null)
+                if (latestData == null)
                 {
                     return false;
                 }
@@ -69,14 +69,13 @@ namespace SettingUtilImpl.Model.UseCase
                 if (string.IsNullOrEmpty(updateOptions?.ComponentDir))
                 {
                     // appNameはseriesNameになるため複数のバージョンを束ねるところになる
-                    bool is3DxApp = PreferenceSUCommon.Is3DxSUITE() && !string.IsNullOrEmpty(appName);
-                    isRegistryOptions = is3DxApp;
+                    isRegistryOptions = PreferenceSUCommon.Is3DxSUITE() && !string.IsNullOrEmpty(appName);
                 }
-                PreferenceSUCommon.UpdatePreference(data3, user, appName, appVersion, updateOptions, eMethod, isRegistryOptions);
-                var result = SettingsWriter.WriteSettings(user, appName, appVersion, data3, out _);
+                PreferenceSUCommon.UpdatePreference(latestData, user, appName, appVersion, updateOptions, eMethod, isRegistryOptions);
+                var result = SettingsWriter.WriteSettings(user, appName, appVersion, latestData, out _);
                 if (result)
                 {
-                    resultData = data3;
+                    resultData = latestData;
                     // コピー時のみ環境ファイルを複製する
                     CopyUserEnvironmentFile(user, appName, fromVersion, appVersion);
                 }

@@ -142,13 +142,13 @@ namespace SettingUtilImpl.Model.UseCase
                 return;
             }
             // [0]は削除対象外
-            var d = pref.ScenarioDirectoryList[0];
+            var firstScenario = pref.ScenarioDirectoryList[0];
             // Entries other than the first with the matching label are removed; if the list
             // empties anyway, the saved first entry is put back, so at least one entry remains.
-            pref.ScenarioDirectoryList.RemoveAll(item => item != d && item.Label == label);
+            pref.ScenarioDirectoryList.RemoveAll(item => item != firstScenario && item.Label == label);
             if (pref.ScenarioDirectoryList.Count < 1)
             {
-                pref.ScenarioDirectoryList.Add(d);
+                pref.ScenarioDirectoryList.Add(firstScenario);
             }
         }
     }

@@ -34,11 +34,11 @@ namespace SettingUtilImpl.Model.UseCase
             {
                 // The preference.json format is tried first, and preference_v1.json only when that
                 // fails.
-                var settingFileConst = Path.Combine(settingFileSource, "preference.json");
-                if (!CopyPreference(user, appVersion, settingFileConst))
+                var preferenceFile = Path.Combine(settingFileSource, PreferenceSUCommon.FileNamePreference);
+                if (!CopyPreference(user, appVersion, preferenceFile))
                 {
-                    var settingFileConstV1 = Path.Combine(settingFileSource, "preference_v1.json");
-                    if (!CopyPreference(user, appVersion, settingFileConstV1))
+                    var preferenceFileV1 = Path.Combine(settingFileSource, PreferenceSUCommon.FileNamePreferenceV1);
+                    if (!CopyPreference(user, appVersion, preferenceFileV1))
                     {
                         PreferenceSUCommon.Logger.Error("Failed to CopyPreference");
                         result = false;
@@ -46,7 +46,7 @@ namespace SettingUtilImpl.Model.UseCase
                 }
 
                 {
-                    var sourceFileName = Path.Combine(settingFileSource, "user_environment.bat");
+                    var sourceFileName = Path.Combine(settingFileSource, PreferenceSUCommon.FileNameUserEnvironment);
                     var fileVersion = PreferenceSUCommon.Version(appVersion).File;
                     var destFileName = PreferenceSUCommon.GetUserEnvironmentFileName(user, null, fileVersion);
 
@@ -62,13 +62,13 @@ namespace SettingUtilImpl.Model.UseCase
 
             if (!string.IsNullOrEmpty(settingFileSourceSL))
             {
-                var settingFileConst = Path.Combine(settingFileSourceSL, "sl_preference_v1.json");
+                var slPreferenceFile = Path.Combine(settingFileSourceSL, PreferenceSUCommon.FileNamePreferenceSLV1);
 
                 // Launcher settings always go to user level 2, under the name SmartLauncher.
                 var destPref = PreferenceSUCommon.GetPreferenceFileNameSLV1(2, "SmartLauncher", null);
-                if (FileAccessor.Delete(destPref) == DeleteResult.Failure || !FileAccessor.Copy(settingFileConst, destPref))
+                if (FileAccessor.Delete(destPref) == DeleteResult.Failure || !FileAccessor.Copy(slPreferenceFile, destPref))
                 {
-                    PreferenceSUCommon.Logger.Error("Failed to Copy File : " + settingFileConst);
+                    PreferenceSUCommon.Logger.Error("Failed to Copy File : " + slPreferenceFile);
                     result = false;
                 }
             }

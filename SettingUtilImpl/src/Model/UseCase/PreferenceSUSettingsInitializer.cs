@@ -79,8 +79,8 @@ namespace SettingUtilImpl.Model.UseCase
             {
                 // Machine level writes the given options; Admin and User clear the same fields so the
                 // machine values show through.
-                PreferenceSUCommon.UpdateMethod eCommon = ((user == (int)PreferenceSUCommon.EnvMode.Machine) ? PreferenceSUCommon.UpdateMethod.Overwrite : PreferenceSUCommon.UpdateMethod.Clear);
-                if (!LatestSettingsCopier.CopyLatestSettings(user, input.AppName, input.AppVersion, input.UpdateOptions, eCommon, out PreferenceSUData copiedData, out _) || copiedData == null)
+                PreferenceSUCommon.UpdateMethod updateMethod = ((user == (int)PreferenceSUCommon.EnvMode.Machine) ? PreferenceSUCommon.UpdateMethod.Overwrite : PreferenceSUCommon.UpdateMethod.Clear);
+                if (!LatestSettingsCopier.CopyLatestSettings(user, input.AppName, input.AppVersion, input.UpdateOptions, updateMethod, out PreferenceSUData copiedData, out _) || copiedData == null)
                 {
                     // Only the machine level gets fresh settings when nothing could be copied;
                     // Admin and User are left without settings.
@@ -91,10 +91,10 @@ namespace SettingUtilImpl.Model.UseCase
                         {
                             // New settings built from input alone; the result is false only when
                             // this write fails, since copy failures are not counted.
-                            var data4 = new PreferenceSUData(true);
-                            data4 = PreferenceSUCommon.UpdatePreference(data4, user, input.AppName, input.AppVersion, input.UpdateOptions, eCommon, false);
+                            var newData = new PreferenceSUData(true);
+                            newData = PreferenceSUCommon.UpdatePreference(newData, user, input.AppName, input.AppVersion, input.UpdateOptions, updateMethod, false);
 
-                            if (!SettingsWriter.WriteSettings(user, input.AppName, input.AppVersion, data4, out _))
+                            if (!SettingsWriter.WriteSettings(user, input.AppName, input.AppVersion, newData, out _))
                             {
                                 result = false;
                             }

@@ -72,17 +72,17 @@ namespace SettingUtilImpl.Model.UseCase
                 // higher priority and is kept.
                 if (pref.LicenseServer == null)
                 {
-                    pref.LicenseServer = keySettingUtil.GetValue("ElySecServer") as string;
+                    pref.LicenseServer = keySettingUtil.GetValue(PreferenceSUCommon.regKeyLicServer) as string;
                 }
                 if (pref.LicensePort == null)
                 {
-                    pref.LicensePort = keySettingUtil.GetValue("ElySecPort") as string;
+                    pref.LicensePort = keySettingUtil.GetValue(PreferenceSUCommon.regKeyLicPort) as string;
                 }
                 // The registry folder is used only when no scenario folder came from the files;
                 // dir may be null if the value is absent or not a string.
                 if (pref.ScenarioDirectoryList.Count == 0)
                 {
-                    string dir = keySettingUtil.GetValue("ScenarioFolder") as string;
+                    string dir = keySettingUtil.GetValue(PreferenceSUCommon.regKeyScenarioDir) as string;
                     pref.ScenarioDirectoryList = new List<PreferenceSUData.ScenarioInfo>()
                     {
                         new PreferenceSUData.ScenarioInfo(dir, null)
@@ -104,7 +104,7 @@ namespace SettingUtilImpl.Model.UseCase
             // The first entry has null name and version and always points at this tool's own
             // directory.
             pref.InstallDirectory.Add(new PreferenceSUData.AppInstallDirectory { AppName = null, AppVersion = null, DirectoryPath = SpecialDirectory.SettingUtilDirectory });
-            if (GetProductInfo(new string[] { "Location" }, out Dictionary<string, string>[] productInfos))
+            if (GetProductInfo(new string[] { PreferenceSUCommon.regKeyLocation }, out Dictionary<string, string>[] productInfos))
             {
                 foreach (Dictionary<string, string> info in productInfos)
                 {
@@ -115,7 +115,7 @@ namespace SettingUtilImpl.Model.UseCase
                         continue;
                     }
                     info.TryGetValue(KeyAppVersion, out string version);
-                    info.TryGetValue("Location", out string dir);
+                    info.TryGetValue(PreferenceSUCommon.regKeyLocation, out string dir);
                     pref.InstallDirectory.Add(new PreferenceSUData.AppInstallDirectory
                     {
                         AppName = name,
@@ -149,7 +149,7 @@ namespace SettingUtilImpl.Model.UseCase
         public bool GetProductVersion(string appName, string appVersion, out string productVersion)
         {
             productVersion = null;
-            if (GetProductInfo(new string[] { "ProductVersion" }, out Dictionary<string, string>[] productInfos))
+            if (GetProductInfo(new string[] { KeyProductVersion }, out Dictionary<string, string>[] productInfos))
             {
                 // Only an entry whose name and version both match is used; a null appVersion
                 // matches the entry read from the application key itself rather than a version
@@ -158,7 +158,7 @@ namespace SettingUtilImpl.Model.UseCase
                 {
                     return info.TryGetValue(KeyAppName, out string name) && appName == name
                     && info.TryGetValue(KeyAppVersion, out string ver) && appVersion == ver;
-                })?.TryGetValue("ProductVersion", out productVersion);
+                })?.TryGetValue(KeyProductVersion, out productVersion);
             }
             // An empty ProductVersion string counts as not found.
             return !string.IsNullOrEmpty(productVersion);
@@ -325,13 +325,13 @@ namespace SettingUtilImpl.Model.UseCase
             // Every entry ends up with a Location, so AdjustLocation runs even for entries that
             // had none; for "Components" the empty location gives a relative path
             // version\Components.
-            if (!regKeyValueMap.TryGetValue("Location", out string _))
+            if (!regKeyValueMap.TryGetValue(PreferenceSUCommon.regKeyLocation, out string _))
             {
-                regKeyValueMap["Location"] = string.Empty;
+                regKeyValueMap[PreferenceSUCommon.regKeyLocation] = string.Empty;
             }
             // A new dictionary is built and only the Location value is changed; all other keys are
             // copied as they are.
-            return regKeyValueMap.ToDictionary(item => item.Key, item => item.Key == "Location" ? AdjustLocation(appName, appVersion, item.Value) : item.Value);
+            return regKeyValueMap.ToDictionary(item => item.Key, item => item.Key == PreferenceSUCommon.regKeyLocation ? AdjustLocation(appName, appVersion, item.Value) : item.Value);
         }
 
         public static readonly string KeySettingUtility = "SettingUtility";

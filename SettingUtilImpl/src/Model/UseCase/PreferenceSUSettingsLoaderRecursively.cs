@@ -28,10 +28,9 @@ namespace SettingUtilImpl.Model.UseCase
             // so each later, higher-priority file overwrites it.
             var prefList = SUSettingsManager.GetPriorityForRead(user, appName, appVersion);
             prefList.Reverse();
-            var tempTime = new DateTime();
             foreach (var priority in prefList)
             {
-                if (!SettingsLoader.LoadSettings(priority.Item1, priority.Item2, priority.Item3, tempTime, out PreferenceSUData newPref, out _))
+                if (!SettingsLoader.LoadSettings(priority.Item1, priority.Item2, priority.Item3, default, out PreferenceSUData newPref, out _))
                 {
                     // Missing files are skipped, except for the last, highest-priority one, which
                     // gets an empty record at its defined path so a result always exists.

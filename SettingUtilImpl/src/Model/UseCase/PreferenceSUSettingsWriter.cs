@@ -19,7 +19,7 @@ namespace SettingUtilImpl.Model.UseCase
         public bool RunAsAdmin { get; set; }
 
         /// <summary>現行ユーザのアカウントに管理者権限があれば true を返す</summary>
-        public bool IsRoleAdministrator => Role?.IsAdminisitrator ?? false;
+        public bool IsRoleAdministrator => Role?.IsAdministrator ?? false;
 
         /// <summary>
         /// インスタンスの初期化
@@ -48,7 +48,7 @@ namespace SettingUtilImpl.Model.UseCase
 
             // User 0 or below is the machine-wide file; without admin rights it is written through
             // an elevated copy of this tool.
-            if (user <= 0 && !Role.IsAdminisitrator)
+            if (user <= 0 && !Role.IsAdministrator)
             {
                 // システム共通の場合はファイル生成に管理者権限が必要
                 if (RunAsAdmin)

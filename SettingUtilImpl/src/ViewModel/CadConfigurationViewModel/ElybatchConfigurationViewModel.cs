@@ -94,15 +94,15 @@ namespace SettingUtilImpl.ViewModel.CadConfigurationViewModel
                             {
                                 // Duplicates are matched to originals by Key and Type together,
                                 // since the same key can exist for both reader and writer.
-                                var copiedCofig = ElybatchConfigurationViewModelList.FirstOrDefault((c) =>
+                                var copiedConfig = ElybatchConfigurationViewModelList.FirstOrDefault((c) =>
                                 {
                                     return c.Key == config.Key && c.Type == config.Type;
                                 });
 
                                 // An original with no matching copy keeps its value.
-                                if(copiedCofig != null)
+                                if(copiedConfig != null)
                                 {
-                                    config.Value = copiedCofig.Value;
+                                    config.Value = copiedConfig.Value;
                                 }
                             });
 
