@@ -345,12 +345,12 @@ namespace SettingUtilImpl.Model
 							item.IsConfigured = true;
 							item.IsEnabled = true;
 						}
-						else if (item.CadId == "161" || item.CadId == "142")
+						else if (item.CadId == CadId.Qif || item.CadId == CadId.Inventor)
 						{
 							item.IsConfigured = true;
 							item.IsEnabled = true;
 						}
-						else if (item.CadId == "342")
+						else if (item.CadId == CadId.InventorCf)
 						{
 							item.IsConfigured = true;							
 							item.IsEnabled = !string.IsNullOrEmpty(InstallerHelper.Inventor.GetInventorInstallDir(installationKey));
@@ -411,8 +411,7 @@ namespace SettingUtilImpl.Model
 
 		public bool NeedToBeSaving(bool saveAllUser = false)
 		{
-			PreferenceSUData dummy;
-			return NeedToBeSaving(out dummy, saveAllUser);
+			return NeedToBeSaving(out _, saveAllUser);
 		}
 
 		/// <summary>
@@ -511,8 +510,7 @@ namespace SettingUtilImpl.Model
 			}
 
 			var userType = saveAllUser ? UserType.AllUser : UserType.LocalAppData;
-			DateTime timestamp;
-			return SettingsWriter.WriteSettings((int)userType, AppName, Version, savePref, out timestamp);
+			return SettingsWriter.WriteSettings((int)userType, AppName, Version, savePref, out _);
 		}
 
 		/// <summary>
@@ -549,8 +547,7 @@ namespace SettingUtilImpl.Model
 			else
 			{
 				var saveUserType = saveAllUser ? UserType.AllUser : UserType.LocalAppData;
-				DateTime timestamp;
-				if (!SettingsLoader.LoadSettings((int)saveUserType, AppName, Version, DateTime.MinValue, out savePref, out timestamp))
+				if (!SettingsLoader.LoadSettings((int)saveUserType, AppName, Version, DateTime.MinValue, out savePref, out _))
 				{
 					savePref = new PreferenceSUData(false);
 				}
@@ -719,7 +716,7 @@ namespace SettingUtilImpl.Model
 					}
 				}
 
-				if ((list.CadId == "104") || (list.CadId == "109") || (list.CadId == "179") || (list.CadId == "195") || (list.CadId == "114" || list.CadId == "117"))
+				if ((list.CadId == CadId.Creo) || (list.CadId == CadId.SolidWorks) || (list.CadId == CadId.CatiaV6_Caa) || (list.CadId == CadId.CatiaV6_Xcad) || (list.CadId == CadId.Nx || list.CadId == CadId.CatiaV5))
 				{
 					list.IsOnMemoryMode = true;
 				}
@@ -767,7 +764,7 @@ namespace SettingUtilImpl.Model
 
 				// These CAD ids always end with memory mode on, even when the stored value or the
 				// support flag said otherwise, since this runs after both.
-				if ((list.CadId == "109") || (list.CadId == "179") || (list.CadId == "195"))
+				if ((list.CadId == CadId.SolidWorks) || (list.CadId == CadId.CatiaV6_Caa) || (list.CadId == CadId.CatiaV6_Xcad))
 				{
 					list.IsOnMemoryMode = true;
 				}
@@ -800,7 +797,7 @@ namespace SettingUtilImpl.Model
 			{
 				preference.CadConfigurationList.ForEach(config =>
 				{
-					if (config.CadId == "161")
+					if (config.CadId == CadId.Qif)
 					{
 						bInitializeQifEnabledFlag = false;
 					}
@@ -858,7 +855,7 @@ namespace SettingUtilImpl.Model
 
 			if (bInitializeQifEnabledFlag)
 			{
-				var cadListForProduct = CadConfigurationListList.Find(list => list.CadId == "161");
+				var cadListForProduct = CadConfigurationListList.Find(list => list.CadId == CadId.Qif);
 				if (cadListForProduct != null)
 				{
 					foreach (var item in cadListForProduct.ConfigurationList)
@@ -903,7 +900,7 @@ namespace SettingUtilImpl.Model
 		/// </summary>
 		internal string GetPathInProductApplicationDataImpl(bool user, params string[] relativePaths)
 		{
-			var verDirName = ProductMode == "DRAREZA_VPS" ? "Pelvitia" : "Elysium";
+			var vendorDirName = ProductMode == "DRAREZA_VPS" ? "Pelvitia" : "Elysium";
 			var productSpecifiedPath = user ? AppDataDirectory : PublicDocumentDirectory;
 			if (ProductMode == "DRAREZA_VPS" || String.IsNullOrEmpty(productSpecifiedPath))
 			{
@@ -912,7 +909,7 @@ namespace SettingUtilImpl.Model
 				{
 					rootPath = Environment.SpecialFolder.LocalApplicationData;
 				}
-				productSpecifiedPath = Path.Combine(Environment.GetFolderPath(rootPath), verDirName, ProductName);
+				productSpecifiedPath = Path.Combine(Environment.GetFolderPath(rootPath), vendorDirName, ProductName);
 			}
 
 			if (!Directory.Exists(productSpecifiedPath))
@@ -1094,14 +1091,14 @@ namespace SettingUtilImpl.Model
 						continue;
 					}
 
-					var isToDeleteValueName = File.Exists(path);
-					if (isToDeleteValueName)
+					var fileExists = File.Exists(path);
+					if (fileExists)
 					{
 						try
 						{
 							Logger.InfoFormat("Removing {0}", path);
 							File.Delete(path);
-							isToDeleteValueName = false;
+							fileExists = false;
 						}
 						catch (Exception e)
 						{
@@ -1109,7 +1106,7 @@ namespace SettingUtilImpl.Model
 						}
 					}
 
-					if (!isToDeleteValueName)
+					if (!fileExists)
 					{
 						try
 						{
@@ -1144,9 +1141,8 @@ namespace SettingUtilImpl.Model
 		/// </summary>
 		private string CreateLaunchCadArguments(string cadId, string cadVersion)
 		{
-			var args = string.Format("/Command:LaunchCad /CadId:{0} /CadVersion:{1}"
+			return string.Format("/Command:LaunchCad /CadId:{0} /CadVersion:{1}"
 				, cadId, cadVersion);
-			return args;
 		}
 
 		private string GetDirectoryForShortcutBatchFile()
@@ -1168,7 +1164,7 @@ namespace SettingUtilImpl.Model
 			exePath = null;
 			arguments = null;
 
-			if (configuration.CadId == "195")
+			if (configuration.CadId == CadId.CatiaV6_Xcad)
 			{
 				exePath = Path.Combine(CadPluginDir, configuration.CadId, "common\\SLP\\post_process.bat");
 				return true;
@@ -1190,7 +1186,7 @@ namespace SettingUtilImpl.Model
 				}
 
 				// The step runs hidden and blocks until it ends.
-				using (var process = new System.Diagnostics.Process())
+				using (var process = new Process())
 				{
 					process.StartInfo.FileName = exePath;
 					process.StartInfo.Arguments = arguments ?? "";
@@ -1439,36 +1435,36 @@ namespace SettingUtilImpl.Model
 
 					switch (CadId)
 					{
-						case "102":
-						case "105":
-						case "106":
-						case "121":
-						case "130":
-						case "131":
-						case "132":
-						case "141":
-						case "149":
-						case "151":
-						case "154":
-						case "161":
-						case "163":
-						case "164":
-						case "167":
-						case "169":
-						case "170":
-						case "171":
-						case "172":
-						case "175":
-						case "176":
-						case "180":
-						case "181":
-						case "182":
-						case "184":
-						case "189":
-						case "194":
-						case "198":
-						case "199":
-						case "326":
+						case Asfalis.CadId.Acis:
+						case Asfalis.CadId.Parasolid:
+						case Asfalis.CadId.CatiaV4:
+						case Asfalis.CadId.CadMeister:
+						case Asfalis.CadId.Xvl:
+						case Asfalis.CadId.SolidWorksSa:
+						case Asfalis.CadId.Html:
+						case Asfalis.CadId.Mdt:
+						case Asfalis.CadId.Icad:
+						case Asfalis.CadId.Nastran:
+						case Asfalis.CadId.Poc:
+						case Asfalis.CadId.Qif:
+						case Asfalis.CadId.Xml3d:
+						case Asfalis.CadId.SolidEdge:
+						case Asfalis.CadId.Cfio:
+						case Asfalis.CadId.XpdmXml:
+						case Asfalis.CadId.CatiaV5Sa:
+						case Asfalis.CadId.CreoSa:
+						case Asfalis.CadId.NxSa:
+						case Asfalis.CadId.StepBom:
+						case Asfalis.CadId.Pdf3D:
+						case Asfalis.CadId.Obj:
+						case Asfalis.CadId.Stl:
+						case Asfalis.CadId.Vrml:
+						case Asfalis.CadId.Jt:
+						case Asfalis.CadId.CreoView:
+						case Asfalis.CadId.Plmxml:
+						case Asfalis.CadId.Step:
+						case Asfalis.CadId.Iges:
+						case Asfalis.CadId.DwgCf:
 							return true;
 					}
 
