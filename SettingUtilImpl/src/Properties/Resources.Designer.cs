@@ -418,9 +418,9 @@ namespace SettingUtilImpl.Properties {
         /// <summary>
         ///   (Prepare CAD application startup process) に類似した型指定されていないリソースを検索します。
         /// </summary>
-        public static string PrepaceCadStartup {
+        public static string PrepareCadStartup {
             get {
-                return ResourceManager.GetString("PrepaceCadStartup", resourceCulture);
+                return ResourceManager.GetString("PrepareCadStartup", resourceCulture);
             }
         }
         

@@ -322,7 +322,7 @@ namespace SettingUtilImpl.ViewModel
 			{
 				if (_prepareCadStartupCommandViewModel == null)
 				{
-					_prepareCadStartupCommandViewModel = new CommandViewModel(SettingUtilImpl.Properties.Resources.PrepaceCadStartup, new RelayCommand(param =>
+					_prepareCadStartupCommandViewModel = new CommandViewModel(SettingUtilImpl.Properties.Resources.PrepareCadStartup, new RelayCommand(param =>
 					{
 						// The shortcut dialog lists every configured version across all CADs, not
 						// only this one; this version is pre-checked.

@@ -199,8 +199,8 @@ namespace SettingUtilImpl.ViewModel
         {
             // Only user 0 reads the all-user component directory; every other value, -1 included,
             // reads as -1.
-            var saveToAllUser = user == 0 ? 0 : -1;
-            SUSettingsManager.GetInstance().ReadDirectoryPath("ComponentModule", out String componentDirectory, saveToAllUser, appName, appVersion);
+            var readUser = user == 0 ? 0 : -1;
+            SUSettingsManager.GetInstance().ReadDirectoryPath("ComponentModule", out String componentDirectory, readUser, appName, appVersion);
             return PreferenceLoader.Load(componentDirectory, appName, appVersion, user);
         }
 
@@ -552,7 +552,7 @@ namespace SettingUtilImpl.ViewModel
             {
                 if (_addScenarioCommandViewModel == null)
                 {
-                    var okCommand = new RelayCommand(delegate (Object param)
+                    var addCommand = new RelayCommand(delegate (Object param)
                     {
                         var scenarioDirectory = new Preference.ScenarioDirectory();
                         // The model list and the view model list are updated together so they stay
@@ -561,7 +561,7 @@ namespace SettingUtilImpl.ViewModel
                         _scenarioDirectoryViewModelList.Add(new ScenarioDirectoryViewModel(scenarioDirectory, true, this, _userInteraction, _ownerWindow));
                     });
 
-                    _addScenarioCommandViewModel = new CommandViewModel("...", okCommand);
+                    _addScenarioCommandViewModel = new CommandViewModel("...", addCommand);
                 }
                 return _addScenarioCommandViewModel;
             }
@@ -656,7 +656,7 @@ namespace SettingUtilImpl.ViewModel
             {
                 if (_clearSettingsCommandViewModel == null)
                 {
-                    var okCommand = new RelayCommand( param =>
+                    var clearCommand = new RelayCommand( param =>
                         {
                             // Clears the user settings and then rebuilds every view model from the
                             // cleared Preference.
@@ -666,7 +666,7 @@ namespace SettingUtilImpl.ViewModel
                         param => true
                     );
 
-                    _clearSettingsCommandViewModel = new CommandViewModel(Resources.ClearSettings, okCommand);
+                    _clearSettingsCommandViewModel = new CommandViewModel(Resources.ClearSettings, clearCommand);
                 }
                 return _clearSettingsCommandViewModel;
             }
@@ -886,7 +886,7 @@ namespace SettingUtilImpl.ViewModel
         {
             get
             {
-                return !SelectCadTab && !SelectOptimizerTab && !SelectLicenseTab && !SelectLicenseTab && !SelectAsfalisFeatureTab && AdvancedFeatureVisibility == Visibility.Visible;
+                return !SelectCadTab && !SelectOptimizerTab && !SelectLicenseTab && !SelectAsfalisFeatureTab && AdvancedFeatureVisibility == Visibility.Visible;
             }
         }
 
@@ -975,11 +975,11 @@ namespace SettingUtilImpl.ViewModel
                             // CreateShortcutViewModel.
                             if (viewModel.IsOk)
                             {
-                                var saveToAllUser = SaveToAllUser ? 0 : -1;
+                                var loadUser = SaveToAllUser ? 0 : -1;
                                 // Reloads the stored settings and changes only the checked CAD
                                 // versions, so unsaved edits in this dialog are not written by
                                 // this save.
-                                Preference preference = PreferenceLoader.Load(null, Preference.AppName, Preference.Version, saveToAllUser);
+                                Preference preference = PreferenceLoader.Load(null, Preference.AppName, Preference.Version, loadUser);
                                 foreach (var cadConfigurationList in preference.CadConfigurationListList)
                                 {
                                     foreach (var configurationCad in cadConfigurationList.ConfigurationList)
@@ -1000,7 +1000,7 @@ namespace SettingUtilImpl.ViewModel
                             }
                         }
                     });
-                    _prepareCadStartupCommandViewModel = new CommandViewModel(Resources.PrepaceCadStartup, prepareCommand);
+                    _prepareCadStartupCommandViewModel = new CommandViewModel(Resources.PrepareCadStartup, prepareCommand);
                 }
                 return _prepareCadStartupCommandViewModel;
             }
