@@ -84,10 +84,10 @@ namespace SettingUtilImpl.ViewModel
 					// The result is cached on first read; a label with no "(" is taken whole.
 					if (_standaloneSettingsLabel == null)
 					{
-						var size = Label.IndexOf("(");
-						if (size >= 0)
+						var parenthesisIndex = Label.IndexOf("(");
+						if (parenthesisIndex >= 0)
 						{
-							_standaloneSettingsLabel = Label.Substring(0, size).TrimEnd();
+							_standaloneSettingsLabel = Label.Substring(0, parenthesisIndex).TrimEnd();
 						}
 						else
 						{

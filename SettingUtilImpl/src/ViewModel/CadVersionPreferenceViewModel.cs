@@ -181,7 +181,7 @@ namespace SettingUtilImpl.ViewModel
 		{
 			get
 			{
-				if (_configuration.CadId == "104") {
+				if (_configuration.CadId == CadId.Creo) {
 					return CadInstallDirFileSelectionCommandViewModel;
 				}
 
@@ -224,9 +224,9 @@ namespace SettingUtilImpl.ViewModel
 			get
 			{
 				bool isSupported = false;
-				if (_configuration.CadId == "117"
-				    || _configuration.CadId == "114"
-				    || _configuration.CadId == "195")
+				if (_configuration.CadId == CadId.CatiaV5
+				    || _configuration.CadId == CadId.Nx
+				    || _configuration.CadId == CadId.CatiaV6_Xcad)
 				{
 					isSupported = true;
 				}
@@ -283,14 +283,14 @@ namespace SettingUtilImpl.ViewModel
 						Window window = null;
 						WorkspaceViewModel viewModel = null;
 
-						if (_configuration.CadId == "117" ||
-						    _configuration.CadId == "195" ||
-						    _configuration.CadId == "317")
+						if (_configuration.CadId == CadId.CatiaV5 ||
+						    _configuration.CadId == CadId.CatiaV6_Xcad ||
+						    _configuration.CadId == CadId.CatiaV5Cf)
 						{
 							viewModel = new CadConfigurationViewModel.CatiaV5ConfigurationViewModel(_configuration, _userInteraction);
 							window = new CatiaV5ConfigurationWindow();
 						}
-						else if (_configuration.CadId == "114" || _configuration.CadId == "314")
+						else if (_configuration.CadId == CadId.Nx || _configuration.CadId == CadId.NxCf)
 						{
 							viewModel = new CadConfigurationViewModel.NxConfigurationViewModel(_configuration, _userInteraction);
 							window = new NxConfigurationWindow();
@@ -326,18 +326,18 @@ namespace SettingUtilImpl.ViewModel
 					{
 						// The shortcut dialog lists every configured version across all CADs, not
 						// only this one; this version is pre-checked.
-						var enableList = new List<CadVersionPreferenceViewModel>();
+						var configuredList = new List<CadVersionPreferenceViewModel>();
 						_preferenceViewModel.CadPreferenceViewModelList.ForEach(cadPreferenceViewModel =>
 						{
 							cadPreferenceViewModel.CadVersionPreferenceViewModelList.ForEach(cadVersionPreferenceViewModel =>
 							{
 								if (cadVersionPreferenceViewModel.IsConfigured)
 								{
-									enableList.Add(cadVersionPreferenceViewModel);
+									configuredList.Add(cadVersionPreferenceViewModel);
 								}
 							});
 						});
-						var viewModel = new CreateShortcutViewModel(enableList, _preferenceViewModel.Preference, _preferenceViewModel.SaveToAllUser);
+						var viewModel = new CreateShortcutViewModel(configuredList, _preferenceViewModel.Preference, _preferenceViewModel.SaveToAllUser);
 						viewModel.CadVersionViewModelList.ForEach(cadVersionViewModel =>
 						{
 							if (cadVersionViewModel.ViewModel == this)
@@ -442,10 +442,6 @@ namespace SettingUtilImpl.ViewModel
 				}
 			}
 
-			// These assignments write the configuration's own values back to itself, so they leave
-			// the values unchanged.
-			WriterAdapterType = configuration.WriterAdapterType;
-			ReaderAdapterType = configuration.ReaderAdapterType;
 		}
 	}
 }

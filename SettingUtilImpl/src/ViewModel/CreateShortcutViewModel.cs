@@ -37,8 +37,8 @@ namespace SettingUtilImpl.ViewModel
 	}
 
 	private readonly Model.Preference _preference;
-	private readonly log4net.ILog _logger;
-	private readonly bool SaveAllUser;
+	private readonly ILog _logger;
+	private readonly bool _saveAllUser;
 	public CreateShortcutViewModel(List<CadVersionPreferenceViewModel> cadVersionPreferenceViewModelList,
 			Model.Preference preference, bool saveAllUser)
 		{
@@ -49,7 +49,7 @@ namespace SettingUtilImpl.ViewModel
 			// Both shortcut locations are selected by default.
 			CreateShortcutInDesktop = true;
 			CreateShortcutInProgramMenu = true;
-			this.SaveAllUser = saveAllUser;
+			_saveAllUser = saveAllUser;
 			IsOk = false;
 			this._logger = PreferenceSU.GetLogger(typeof(CreateShortcutViewModel));
 		}
@@ -102,7 +102,7 @@ namespace SettingUtilImpl.ViewModel
 							{
 								// Preferences are saved before any shortcut work, so they persist
 								// even if shortcut creation never happens.
-								_preference.Save(this.SaveAllUser);
+								_preference.Save(_saveAllUser);
 								var windowsIdentity = WindowsIdentity.GetCurrent();
 								var windowsPrincipal = new WindowsPrincipal(windowsIdentity);
 
@@ -194,7 +194,7 @@ namespace SettingUtilImpl.ViewModel
 			arguments.Add(PreferenceSU.CreateArgument(appName, version).Trim());
 			// Without /Individual the elevated run would treat the request as all-users rather
 			// than per-user.
-			if (!SaveAllUser)
+			if (!_saveAllUser)
 				arguments.Add(@"/Individual");
 			arguments.Add(@"/ReRunAsAdmin");
 			return string.Join(" ", arguments);

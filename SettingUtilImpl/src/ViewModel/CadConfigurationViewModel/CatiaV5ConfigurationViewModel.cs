@@ -3,6 +3,7 @@ using System.IO;
 using Elysium.ApplicationBase;
 using Elysium.ApplicationBase.ViewModel;
 using SettingUtilImpl.Model;
+using SettingUtilImpl.Model.Asfalis;
 using static SettingUtilImpl.Model.Preference;
 using SettingUtilImpl.Properties;
 
@@ -36,7 +37,7 @@ namespace SettingUtilImpl.ViewModel.CadConfigurationViewModel
         public CatiaV5ConfigurationViewModel(ConfigurationCad configurationCad, UserInteraction userInteraction)
             : base(configurationCad, userInteraction)
         {
-            if ("195" == configurationCad.CadId)
+            if (CadId.CatiaV6_Xcad == configurationCad.CadId)
             {
                 this.EnvFileDescription = Resources.CatiaV6EnvFilePath;
                 this.isV6Mode = true;
