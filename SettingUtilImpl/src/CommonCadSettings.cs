@@ -8,21 +8,21 @@ namespace SettingUtilImpl
 {
     public class CommonCadSettings
     {
-        public static void Initialize(int user, string _appName, string appVersion, string componentFolder, ref PreferenceSUData prefCU)
+        public static void Initialize(int user, string appName, string appVersion, string componentFolder, ref PreferenceSUData prefData)
         {
-            Preference preference = new PreferenceLoader().Load(componentFolder, _appName, appVersion, user);
+            Preference preference = new PreferenceLoader().Load(componentFolder, appName, appVersion, user);
             preference.InitializeOnInstallation(false);
-            InitializeCadConfig(preference, ref prefCU);
+            InitializeCadConfig(preference, ref prefData);
         }
 
-        private static void InitializeCadConfig(Preference preference, ref PreferenceSUData prefCU)
+        private static void InitializeCadConfig(Preference preference, ref PreferenceSUData prefData)
         {
             foreach (CadConfigurationList cadConfiguration in preference.CadConfigurationListList)
             {
                 foreach (ConfigurationCad configurationCad in cadConfiguration.ConfigurationList)
                 {
                     if (configurationCad.IsConfigured &&
-                        prefCU.CadConfigurationList.All(cadConf => !IsSameCadVersion(cadConf, configurationCad)))
+                        prefData.CadConfigurationList.All(cadConf => !IsSameCadVersion(cadConf, configurationCad)))
                     {
                         PreferenceSUData.CadConfiguration cadConfig = new PreferenceSUData.CadConfiguration()
                         {
@@ -34,7 +34,7 @@ namespace SettingUtilImpl
                         };
                         // The install directory is always stored, even when empty; other
                         // parameters are copied only when their value has non-whitespace text.
-                        cadConfig.ParameterDictionary["CadInstallDir"] = configurationCad.CadInstallDir;
+                        cadConfig.ParameterDictionary[PreferenceSUData.KeyCadInstallDir] = configurationCad.CadInstallDir;
                         foreach (KeyValuePair<string, string> items in configurationCad.ConfigurationParameterDictionary)
                         {
                             if (!string.IsNullOrWhiteSpace(items.Value))
@@ -43,26 +43,26 @@ namespace SettingUtilImpl
                             }
                         }
 
-                        prefCU.CadConfigurationList.Add(cadConfig);
+                        prefData.CadConfigurationList.Add(cadConfig);
                     }
                 }
 
                 // These per-CadId maps are written once per configuration list, so a later list
                 // with the same CadId overwrites the earlier values.
-                prefCU.CadIdToDefaultCadVersion[cadConfiguration.CadId] = cadConfiguration.PrimaryCadVersion;
-                prefCU.CadIdToIsOnMemoryMode[cadConfiguration.CadId] = cadConfiguration.IsOnMemoryMode;
-                prefCU.CadIdToIsWriterOnMemoryMode[cadConfiguration.CadId] = cadConfiguration.IsWriterOnMemoryMode;
-                prefCU.CadIdToUseStandaloneAdapter[cadConfiguration.CadId] = cadConfiguration.UseStandaloneAdapter;
+                prefData.CadIdToDefaultCadVersion[cadConfiguration.CadId] = cadConfiguration.PrimaryCadVersion;
+                prefData.CadIdToIsOnMemoryMode[cadConfiguration.CadId] = cadConfiguration.IsOnMemoryMode;
+                prefData.CadIdToIsWriterOnMemoryMode[cadConfiguration.CadId] = cadConfiguration.IsWriterOnMemoryMode;
+                prefData.CadIdToUseStandaloneAdapter[cadConfiguration.CadId] = cadConfiguration.UseStandaloneAdapter;
             }
 
             // Pruning runs after all lists are merged, so disabled entries whose parameters are
-            // all null or empty are dropped from prefCU.
-            prefCU.CadConfigurationList.RemoveAll(config => !IsValidCadSettings(config));
+            // all null or empty are dropped from prefData.
+            prefData.CadConfigurationList.RemoveAll(config => !IsValidCadSettings(config));
         }
 
-        private static Boolean IsSameCadVersion(PreferenceSUData.CadConfiguration cad1, ConfigurationCad cad2)
+        private static Boolean IsSameCadVersion(PreferenceSUData.CadConfiguration cadConfig, ConfigurationCad configurationCad)
         {
-            return (cad1.CadId == cad2.CadId) && (cad1.ElVersion == cad2.CadVersion);
+            return (cadConfig.CadId == configurationCad.CadId) && (cadConfig.ElVersion == configurationCad.CadVersion);
         }
 
         private static bool IsValidCadSettings(PreferenceSUData.CadConfiguration config)

@@ -97,30 +97,30 @@ namespace SettingUtilImpl.Model
                 // Each segment must be an exact public property name; "A/B" reads data.A and then
                 // A.B. An empty key yields one empty segment, which matches no property.
                 string[] keyGroup = key.Split('/');
-                object _parent = data;
-                object _target = data;
-                PropertyInfo _prop = null;
+                object currentParent = data;
+                object currentTarget = data;
+                PropertyInfo currentProp = null;
 
-                foreach (var k in keyGroup)
+                foreach (var segment in keyGroup)
                 {
                     // The walk keeps the owner of the current segment so writers can call SetValue
                     // on it without reading the path again.
-                    _parent = _target;
+                    currentParent = currentTarget;
 
-                    _prop = _parent.GetType().GetProperty(k);
-                    if (_prop == null)
+                    currentProp = currentParent.GetType().GetProperty(segment);
+                    if (currentProp == null)
                     {  // key not found
                         return false;
                     }
 
                     // When an intermediate property is null, the next GetType throws, and the
                     // catch turns that into a not-found result.
-                    _target = _prop.GetValue(_parent);
+                    currentTarget = currentProp.GetValue(currentParent);
                 }
 
-                parent = _parent;
-                target = _target;
-                prop = _prop;
+                parent = currentParent;
+                target = currentTarget;
+                prop = currentProp;
             }
             catch
             {  // key not found
@@ -518,7 +518,7 @@ namespace SettingUtilImpl.Model
                 ReaderAdapterType = newConfig.ReaderAdapterType,
                 WriterAdapterType = newConfig.WriterAdapterType,
                 IsEnabled = newConfig.IsEnabled,
-                ParameterDictionary = CreteUpdateParameterDictionary(oldCadConfig.ParameterDictionary, newConfig.ParameterDictionary)
+                ParameterDictionary = CreateUpdateParameterDictionary(oldCadConfig.ParameterDictionary, newConfig.ParameterDictionary)
             };
 
             return updated;
@@ -528,7 +528,7 @@ namespace SettingUtilImpl.Model
         /// Builds the parameter delta: keys whose value changed or were added get the new value,
         /// and keys that exist only in the old dictionary get null to mark them deleted.
         /// </summary>
-        private static Dictionary<string, string> CreteUpdateParameterDictionary(Dictionary<string, string> oldParamDict,
+        private static Dictionary<string, string> CreateUpdateParameterDictionary(Dictionary<string, string> oldParamDict,
                                                                                  Dictionary<string, string> newParamDict)
         {
             // newly added value
