@@ -280,9 +280,9 @@ namespace SettingUtilImpl.Model
         {
             // The visibility flag is looked up even when appName is null or empty; only the label
             // itself is skipped in that case.
-            string appLabel = (IsVisibleItem(appName, "application_name_visibility") && !string.IsNullOrEmpty(appName))
+            string appLabel = (IsVisibleItem(appName, VisibleItems.keyApplicationName) && !string.IsNullOrEmpty(appName))
                 ? appName + " " : "";
-            string seriesLabel = (IsVisibleItem(appName, "series_name_visibility") && !string.IsNullOrEmpty(Series.Display))
+            string seriesLabel = (IsVisibleItem(appName, VisibleItems.keySeriesName) && !string.IsNullOrEmpty(Series.Display))
                 ? Series.Display + " " : "";
             // licenseOnly takes precedence, so forAllUser is ignored when it is true.
             string settingLabel = licenseOnly

@@ -116,12 +116,12 @@ namespace SettingUtilImpl.Model
             {
                 if (this._installedVersions == null)
                 {
-                    var valids = GetValidVersions(Versions, RegVersions)?.ToList() ?? new List<AppVersion>();
-                    if (valids?.LastOrDefault()?.Version != Versions.Last().Version)
+                    var validVersions = GetValidVersions(Versions, RegVersions)?.ToList() ?? new List<AppVersion>();
+                    if (validVersions?.LastOrDefault()?.Version != Versions.Last().Version)
                     {
-                        valids.Add(this.Versions.Last());
+                        validVersions.Add(this.Versions.Last());
                     }
-                    this._installedVersions = valids.ToArray();
+                    this._installedVersions = validVersions.ToArray();
                 }
                 return this._installedVersions;
             }

@@ -37,21 +37,18 @@ namespace SettingUtilImpl.Model
         /// </summary>
         public bool IsVisible(string appName, string keyName)
         {
-            bool isVisible = Value.Find(items => items.AppName == appName)?.IsVisible(keyName) ?? true;
-            return isVisible;
+            return Value.Find(items => items.AppName == appName)?.IsVisible(keyName) ?? true;
         }
         /// <summary>
         /// Unlike IsVisible, an absent application or key yields false here.
         /// </summary>
         public bool ContainsKey(string appName, string keyName)
         {
-            bool containsKey = Value.Find(items => items.AppName == appName)?.ContainsKey(keyName) ?? false;
-            return containsKey;
+            return Value.Find(items => items.AppName == appName)?.ContainsKey(keyName) ?? false;
         }
         public bool ContainsCadId(string appName, string keyName, string cadId)
         {
-            bool containsCadId = Value.Find(items => items.AppName == appName)?.ContainsCadId(keyName, cadId) ?? false;
-            return containsCadId;
+            return Value.Find(items => items.AppName == appName)?.ContainsCadId(keyName, cadId) ?? false;
         }
     }
 
@@ -89,8 +86,7 @@ namespace SettingUtilImpl.Model
         /// </summary>
         public bool IsVisible(string keyName)
         {
-            bool isVisible = !BoolItems.TryGetValue(keyName, out bool value) || value;
-            return isVisible;
+            return !BoolItems.TryGetValue(keyName, out bool value) || value;
         }
         public bool ContainsCadId(string keyName, string cadId)
         {
@@ -133,8 +129,7 @@ namespace SettingUtilImpl.Model
         {
             var itemsList = JsonConvert.DeserializeObject<VisibleItemsListImpl>(jsonText);
             // Null JSON text or a JSON null gives a null list rather than an empty one.
-            var value = itemsList?.Value.ConvertAll(item => item.ConvertToVisibleItems());
-            return value;
+            return itemsList?.Value.ConvertAll(item => item.ConvertToVisibleItems());
         }
 
         public static string GetSerializeJson(List<VisibleItems> itemsList)
@@ -145,8 +140,7 @@ namespace SettingUtilImpl.Model
         }
         private string GetSerializeObject()
         {
-            var jsonText = JsonConvert.SerializeObject(this, Formatting.Indented);
-            return jsonText;
+            return JsonConvert.SerializeObject(this, Formatting.Indented);
         }
     }
 
@@ -197,7 +191,7 @@ namespace SettingUtilImpl.Model
                     {
                         // Array elements become strings via ToString, so non-string entries are
                         // kept in their JSON text form.
-                        visibleItems.StringsItems.Add(item.Key, Array.ConvertAll((arrayValue).ToArray(), obj => obj.ToString()));
+                        visibleItems.StringsItems.Add(item.Key, Array.ConvertAll(arrayValue.ToArray(), obj => obj.ToString()));
                     }
                 }
                 catch { }

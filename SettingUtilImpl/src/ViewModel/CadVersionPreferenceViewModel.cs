@@ -405,8 +405,8 @@ namespace SettingUtilImpl.ViewModel
 
 			// If the app lists no "reader_enabled_cad_id_list" key, every CAD shows reader
 			// options. Otherwise only the listed ids do.
-			var isReaderVisible = !PreferenceSU.ContainsKeyInVisibleItem(_preferenceViewModel.Preference.AppName, "reader_enabled_cad_id_list") ||
-			                      PreferenceSU.ContainsCadIdInVisibleItem(_preferenceViewModel.Preference.AppName, "reader_enabled_cad_id_list", configuration.CadId);
+			var isReaderVisible = !PreferenceSU.ContainsKeyInVisibleItem(_preferenceViewModel.Preference.AppName, VisibleItems.keyReaderEnabledCadIdList) ||
+			                      PreferenceSU.ContainsCadIdInVisibleItem(_preferenceViewModel.Preference.AppName, VisibleItems.keyReaderEnabledCadIdList, configuration.CadId);
 			
 			ElybatchConfigurationViewModelList = new List<CadConfigurationViewModel.ElybatchConfigurationViewModel>();
 			// Basic and parameter definitions are skipped. An untargeted definition gives one

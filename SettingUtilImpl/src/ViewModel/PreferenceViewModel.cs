@@ -97,7 +97,7 @@ namespace SettingUtilImpl.ViewModel
         {
             DisplayName = PreferenceSU.GetPreferenceDialogTitle(Preference.AppName, saveToAllUser, LicenseOnly);
             InitializeScenarioDirectoryList();
-            if (versions != null && versions.Any() && PreferenceSU.IsVisibleItem(Preference.AppName, "version_list_visibility"))
+            if (versions != null && versions.Any() && PreferenceSU.IsVisibleItem(Preference.AppName, VisibleItems.keyVersionList))
             {
                 VersionsComboBoxCollectionVisibility = true;
                 foreach (String version in versions)
@@ -383,7 +383,7 @@ namespace SettingUtilImpl.ViewModel
             get
             {
                 return !_isRzLicense &&
-                    PreferenceSU.IsVisibleItem(Preference.AppName, "license_serverport_visibility") ?
+                    PreferenceSU.IsVisibleItem(Preference.AppName, VisibleItems.keyLicenseServerPort) ?
                         Visibility.Visible : Visibility.Collapsed;
             }
         }
@@ -394,7 +394,7 @@ namespace SettingUtilImpl.ViewModel
             get
             {
                 return _isRzLicense &&
-                   PreferenceSU.IsVisibleItem(Preference.AppName, "license_file_visibility") ?
+                   PreferenceSU.IsVisibleItem(Preference.AppName, VisibleItems.keyLicenseFile) ?
                         Visibility.Visible : Visibility.Collapsed;
             }
         }
@@ -748,7 +748,7 @@ namespace SettingUtilImpl.ViewModel
             get
             {
                 // ライセンス設定画面、又は"about_menu_visibility"＝Falseの場合、非表示にする。
-                return LicenseOnly || !PreferenceSU.IsVisibleItem(Preference.AppName, "about_menu_visibility") ?
+                return LicenseOnly || !PreferenceSU.IsVisibleItem(Preference.AppName, VisibleItems.keyAboutMenu) ?
                     Visibility.Collapsed : Visibility.Visible;
             }
         }
@@ -806,7 +806,7 @@ namespace SettingUtilImpl.ViewModel
         {
             get
             {
-                return LicenseOnly || !PreferenceSU.IsVisibleItem(Preference.AppName, "optimizer_visibility") ?
+                return LicenseOnly || !PreferenceSU.IsVisibleItem(Preference.AppName, VisibleItems.keyOptimizer) ?
                     Visibility.Collapsed : Visibility.Visible;
             }
         }
@@ -819,7 +819,7 @@ namespace SettingUtilImpl.ViewModel
                 // flags say.
                 return (LicenseOnly ||
                         (!Preference.ApplicationConfiguration.IsElysiumLicenseConfigurationDisabled &&
-                        PreferenceSU.IsVisibleItem(Preference.AppName, "license_visibility") &&
+                        PreferenceSU.IsVisibleItem(Preference.AppName, VisibleItems.keyLicense) &&
                         (LicenseFileVisibility == Visibility.Visible ||       //"license_file_visibility"
                             LicenseServerPortVisibility == Visibility.Visible)))?  //"license_serverport_visibility"
                     Visibility.Visible : Visibility.Collapsed;
@@ -831,7 +831,7 @@ namespace SettingUtilImpl.ViewModel
             get
             {
                 return !LicenseOnly &&
-                    PreferenceSU.IsVisibleItem(Preference.AppName, "use_asfalis_feature_visibility") &&
+                    PreferenceSU.IsVisibleItem(Preference.AppName, VisibleItems.keyUseAsfalisFeature) &&
                     !Preference.ApplicationConfiguration.DisableAsfalisFeature ?
                         Visibility.Visible : Visibility.Collapsed;
             }
@@ -894,7 +894,7 @@ namespace SettingUtilImpl.ViewModel
         {
             get
             {
-                return PreferenceSU.IsVisibleItem(Preference.AppName, "scenario_dir_visibility") ? Visibility.Visible : Visibility.Collapsed;
+                return PreferenceSU.IsVisibleItem(Preference.AppName, VisibleItems.keyScenarioDir) ? Visibility.Visible : Visibility.Collapsed;
             }
         }
 
@@ -918,7 +918,7 @@ namespace SettingUtilImpl.ViewModel
         {
             get
             {
-                return PreferenceSU.IsVisibleItem(Preference.AppName, "working_dir_visibility") ? Visibility.Visible : Visibility.Collapsed;
+                return PreferenceSU.IsVisibleItem(Preference.AppName, VisibleItems.keyWorkingDir) ? Visibility.Visible : Visibility.Collapsed;
             }
         }
 
@@ -1148,7 +1148,7 @@ namespace SettingUtilImpl.ViewModel
         {
             get
             {
-                return PreferenceSU.IsVisibleItem(Preference.AppName, "language_visibility") ? Visibility.Visible : Visibility.Collapsed;
+                return PreferenceSU.IsVisibleItem(Preference.AppName, VisibleItems.keyLanguage) ? Visibility.Visible : Visibility.Collapsed;
             }
         }
 
@@ -1172,7 +1172,7 @@ namespace SettingUtilImpl.ViewModel
         {
             get
             {
-                return PreferenceSU.IsVisibleItem(Preference.AppName, "log_root_dir_visibility") ?
+                return PreferenceSU.IsVisibleItem(Preference.AppName, VisibleItems.keyLogRootDir) ?
                     Visibility.Visible : Visibility.Collapsed;
             }
         }
@@ -1232,7 +1232,7 @@ namespace SettingUtilImpl.ViewModel
         {
             get
             {
-                return PreferenceSU.IsVisibleItem(Preference.AppName, "length_unit_visibility") ?
+                return PreferenceSU.IsVisibleItem(Preference.AppName, VisibleItems.keyLengthUnit) ?
                     Visibility.Visible : Visibility.Collapsed;
             }
         }
