@@ -10,8 +10,8 @@ namespace SettingUtilImpl.Model.Asfalis
         /// </summary>
         public static string GetAvailableXmlFile(string dir, string basename, string lang, string fallbackLang = "en")
         {
-            var adcSettingFileName = string.Format("{0}_{1}.xml", basename, lang);
-            var path = Path.GetFullPath(Path.Combine(dir, adcSettingFileName));
+            var fileName = string.Format("{0}_{1}.xml", basename, lang);
+            var path = Path.GetFullPath(Path.Combine(dir, fileName));
             if (File.Exists(path))
             {
                 return path;
@@ -19,8 +19,8 @@ namespace SettingUtilImpl.Model.Asfalis
 
             if (lang != fallbackLang)
             {
-                adcSettingFileName = string.Format("{0}_{1}.xml", basename, fallbackLang);
-                path = Path.GetFullPath(Path.Combine(dir, adcSettingFileName));
+                fileName = string.Format("{0}_{1}.xml", basename, fallbackLang);
+                path = Path.GetFullPath(Path.Combine(dir, fileName));
                 if (File.Exists(path))
                 {
                     return path;

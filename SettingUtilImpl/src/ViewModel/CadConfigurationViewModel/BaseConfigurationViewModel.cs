@@ -51,9 +51,9 @@ namespace SettingUtilImpl.ViewModel.CadConfigurationViewModel
             this._workingConfigurationCad.CadInstallDir = configurationCad.CadInstallDir;
             // Entries are copied one by one with the indexer, so a key already present in the new
             // dictionary is overwritten rather than duplicated.
-            foreach (var elm in configurationCad.ConfigurationParameterDictionary)
+            foreach (var parameter in configurationCad.ConfigurationParameterDictionary)
             {
-                this._workingConfigurationCad.ConfigurationParameterDictionary[elm.Key] = elm.Value;
+                this._workingConfigurationCad.ConfigurationParameterDictionary[parameter.Key] = parameter.Value;
             }
         }
 

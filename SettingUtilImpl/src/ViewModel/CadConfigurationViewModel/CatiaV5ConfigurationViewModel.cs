@@ -24,7 +24,7 @@ namespace SettingUtilImpl.ViewModel.CadConfigurationViewModel
         /// <summary>
         /// 環境設定ファイルパス設定コマンド用View Model
         /// </summary>
-        public FileSelectionCommandViewModel _originalEnvFilePathSelectionCommandViewModel;
+        private FileSelectionCommandViewModel _originalEnvFilePathSelectionCommandViewModel;
 
         #endregion field
 
@@ -58,18 +58,18 @@ namespace SettingUtilImpl.ViewModel.CadConfigurationViewModel
         {
             set
             {
-                // The dictionary indexer is read before any write, so "OriginalEnvFilePath" must
+                // The dictionary indexer is read before any write, so the OriginalEnvFilePath key must
                 // already be in the parameter dictionary, or this throws KeyNotFoundException.
-                if (this._workingConfigurationCad.ConfigurationParameterDictionary["OriginalEnvFilePath"] != value)
+                if (this._workingConfigurationCad.ConfigurationParameterDictionary[InstallerHelper.V6.KeyOriginalEnvFilePath] != value)
                 {
-                    this._workingConfigurationCad.ConfigurationParameterDictionary["OriginalEnvFilePath"] = value;
+                    this._workingConfigurationCad.ConfigurationParameterDictionary[InstallerHelper.V6.KeyOriginalEnvFilePath] = value;
                     this.OnPropertyChanged(nameof(OriginalEnvFilePath));
                 }
             }
 
             get
             {
-                return this._workingConfigurationCad.ConfigurationParameterDictionary["OriginalEnvFilePath"];
+                return this._workingConfigurationCad.ConfigurationParameterDictionary[InstallerHelper.V6.KeyOriginalEnvFilePath];
             }
         }
 

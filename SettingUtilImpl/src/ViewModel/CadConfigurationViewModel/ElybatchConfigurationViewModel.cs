@@ -47,16 +47,13 @@ namespace SettingUtilImpl.ViewModel.CadConfigurationViewModel
         public List<ElybatchConfigurationViewModel> ElybatchConfigurationViewModelList { get; set; }
 
         public ElybatchConfigurationListViewModel(CadVersionPreferenceViewModel cadVersionPreference,
-            PreferenceViewModel preferenceViewModel, string _cadId)
+            PreferenceViewModel preferenceViewModel, string cadId)
         {
             _cadVersionPreference = cadVersionPreference;
             // Each item is duplicated with its own ConfigurationCad copy, so edits here do not
             // reach cadVersionPreference until OK.
             this.ElybatchConfigurationViewModelList = cadVersionPreference.ElybatchConfigurationViewModelList.ConvertAll(
                 (elybatchConfiguration) => elybatchConfiguration.Duplicate());
-
-            AsfalisConfiguration asfalisConfiguration = preferenceViewModel.Preference.AsfalisConfiguration;
-            ApplicationConfiguration applicationConfiguration = preferenceViewModel.Preference.ApplicationConfiguration;
         }
 
         public override string DisplayName
@@ -221,11 +218,11 @@ namespace SettingUtilImpl.ViewModel.CadConfigurationViewModel
                 // Stored under the key prefix + type + "_" + key. For example, type "writer" and
                 // key "X" give ElybatchConfigPrefix + "writer_X". Returns null when the key is not
                 // stored.
-                foreach (var elm in this._configurationCad.ConfigurationParameterDictionary)
+                foreach (var parameter in this._configurationCad.ConfigurationParameterDictionary)
                 {
-                    if (elm.Key == ConfigurationCad.ElybatchConfigPrefix + this.Type + "_" + this.Key)
+                    if (parameter.Key == ConfigurationCad.ElybatchConfigPrefix + this.Type + "_" + this.Key)
                     {
-                        return elm.Value;
+                        return parameter.Value;
                     }
                 }
 
@@ -358,9 +355,9 @@ namespace SettingUtilImpl.ViewModel.CadConfigurationViewModel
                 this._configurationCad.IsCadConfig
                 );
 
-            foreach (var elm in this._configurationCad.ConfigurationParameterDictionary)
+            foreach (var parameter in this._configurationCad.ConfigurationParameterDictionary)
             {
-                configurationCad.ConfigurationParameterDictionary[elm.Key] = elm.Value;
+                configurationCad.ConfigurationParameterDictionary[parameter.Key] = parameter.Value;
             }
 
             return new ElybatchConfigurationViewModel(configurationCad, this.Key, this.Type, this._userInteraction);

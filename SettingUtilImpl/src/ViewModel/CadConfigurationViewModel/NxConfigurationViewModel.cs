@@ -34,19 +34,19 @@ namespace SettingUtilImpl.ViewModel.CadConfigurationViewModel
         {
             set
             {
-                // "OriginalCustomDatPath" must already be in the parameter dictionary, or this
+                // The OriginalCustomDatPath key must already be in the parameter dictionary, or this
                 // throws KeyNotFoundException.
-                if (this._workingConfigurationCad.ConfigurationParameterDictionary["OriginalCustomDatPath"] != value)
+                if (this._workingConfigurationCad.ConfigurationParameterDictionary[InstallerHelper.Common.KeyOriginalCustomDatPath] != value)
                 {
                     // 入力文字列値はそのまま設定して良い
-                    this._workingConfigurationCad.ConfigurationParameterDictionary["OriginalCustomDatPath"] = value;
+                    this._workingConfigurationCad.ConfigurationParameterDictionary[InstallerHelper.Common.KeyOriginalCustomDatPath] = value;
                     this.OnPropertyChanged(nameof(OriginalCustomDatPath));
                 }
             }
 
             get
             {
-                return this._workingConfigurationCad.ConfigurationParameterDictionary["OriginalCustomDatPath"];
+                return this._workingConfigurationCad.ConfigurationParameterDictionary[InstallerHelper.Common.KeyOriginalCustomDatPath];
             }
         }
 

@@ -171,7 +171,7 @@ namespace SettingUtilImpl.Model.Asfalis.AdcSetting
                         // A JSON service merges into every component whose key equals its type.
                         if (component.Key == jsonService.Type)
                         {
-                            var served = false;
+                            var merged = false;
                             foreach (var componentType in component.TypeList.Types)
                             {
                                 // An existing type with the same component name gets the JSON
@@ -179,12 +179,12 @@ namespace SettingUtilImpl.Model.Asfalis.AdcSetting
                                 if (componentType.ComponentName == jsonService.Id)
                                 {
                                     MergeParametersFromNgxOption(jsonService, componentType.ParamList, lang);
-                                    served = true;
+                                    merged = true;
                                     break;
                                 }
                             }
 
-                            if (!served)
+                            if (!merged)
                             {
                                 var label = jsonService.Label["en"];
                                 if (jsonService.Label.ContainsKey(lang))
