@@ -54,9 +54,9 @@ namespace SettingUtilImpl
             }
         }
 
-        public static void SetRunAsAdmin(bool b)
+        public static void SetRunAsAdmin(bool runAsAdmin)
         {
-            bRunAsAdmin = b;
+            bRunAsAdmin = runAsAdmin;
         }
 
         private static string[] _versions;
@@ -71,9 +71,9 @@ namespace SettingUtilImpl
                         var path = Path.Combine(SettingUtilDir, versionListFile);
                         if (File.Exists(path))
                         {
-                            using (var sr1 = new StreamReader(path))
+                            using (var reader = new StreamReader(path))
                             {
-                                _versions = sr1.ReadToEnd().Split(new[] { ',', '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
+                                _versions = reader.ReadToEnd().Split(new[] { ',', '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
                             }
                         }
                     }
@@ -153,23 +153,23 @@ namespace SettingUtilImpl
             // wins. Without the reversal the most general level would override the most specific
             // one.
             priority.Reverse();
-            foreach(var x in priority)
+            foreach(var level in priority)
             {
-                PreferenceCUDataV1 tmp = null;
+                PreferenceCUDataV1 levelPref = null;
                 DateTime dateTime;
                 // Each level is read with the default time, so the timestamp check never skips a
                 // file here.
-                if(LoadSettings(x.Item1, x.Item2, x.Item3, new DateTime(), out tmp, out dateTime))
+                if(LoadSettings(level.Item1, level.Item2, level.Item3, new DateTime(), out levelPref, out dateTime))
                 {
                     // The first file that loads becomes the result object itself; later levels are
                     // merged into it, so that first instance is changed in place.
                     if(pref == null)
                     {
-                        pref = tmp;
+                        pref = levelPref;
                     }
                     else
                     {
-                        pref.OverwriteSettings(tmp);
+                        pref.OverwriteSettings(levelPref);
                     }
                 }
             }
@@ -248,8 +248,8 @@ namespace SettingUtilImpl
             // paths, not an error.
             newTime = File.GetLastWriteTime(prefFile);
 
-            var wp = new WindowsPrincipal(WindowsIdentity.GetCurrent());
-            bool isAdmin = wp.IsInRole(WindowsBuiltInRole.Administrator);
+            var principal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
+            bool isAdmin = principal.IsInRole(WindowsBuiltInRole.Administrator);
             // Any user value of 0 or below is the all-user scope and needs administrator rights. A
             // non-admin process writes to a temp file and has SettingUtil.exe, run elevated, copy
             // it into place.
@@ -334,16 +334,16 @@ namespace SettingUtilImpl
                     }
                 }
 
-                PreferenceCUDataV1 p = null;
+                PreferenceCUDataV1 currentPref = null;
                 DateTime dateTime;
-                var v = LoadSettings(user, appName, appVersion, new DateTime(), out p, out dateTime, false);
+                var loaded = LoadSettings(user, appName, appVersion, new DateTime(), out currentPref, out dateTime, false);
 
                 // Imported values are merged over the existing file when one exists and
                 // OverwriteSettings reports success; otherwise the imported object is written as
                 // is. createFile is false so the load does not create a default file first.
-                if (v && p.OverwriteSettings(pref))
+                if (loaded && currentPref.OverwriteSettings(pref))
                 {
-                    pref = p;
+                    pref = currentPref;
                 }
                 return WriteSettings(user, appName, appVersion, pref, out dateTime);
             }
@@ -532,14 +532,14 @@ namespace SettingUtilImpl
                         pref.InstallDirectory.Add(new PreferenceCUDataBase.AppInstallDirectory(rkAppName, null, location));
                     }
 
-                    var List = rkApp.GetSubKeyNames();
-                    if (List == null || List.Length == 0)
+                    var versionNames = rkApp.GetSubKeyNames();
+                    if (versionNames == null || versionNames.Length == 0)
                     {
                         continue;
                     }
-                    foreach (var sRelease in List)
+                    foreach (var versionName in versionNames)
                     {
-                        var rkVersion = rkApp.OpenSubKey(sRelease);
+                        var rkVersion = rkApp.OpenSubKey(versionName);
                         if (rkVersion == null)
                         {
                             continue;
@@ -548,7 +548,7 @@ namespace SettingUtilImpl
                         location = rkVersion.GetValue(regKeyLocation) as string;
                         if (location != null)
                         {
-                            pref.InstallDirectory.Add(new PreferenceCUDataBase.AppInstallDirectory(rkAppName, sRelease, location));
+                            pref.InstallDirectory.Add(new PreferenceCUDataBase.AppInstallDirectory(rkAppName, versionName, location));
                         }
                     }
                 }
@@ -560,9 +560,9 @@ namespace SettingUtilImpl
             {
                 // Every opened key is collected so it is closed here even when enumeration stops
                 // partway; entries added before a failure stay in the list.
-                foreach (var d in rkList)
+                foreach (var key in rkList)
                 {
-                    d.Close();
+                    key.Close();
                 }
             }
             return true;
